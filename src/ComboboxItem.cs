@@ -1,0 +1,12 @@
+namespace TelriRio
+{
+    public class ComboboxItem
+    {
+        public string Text;
+        public object Value;
+        public override string ToString()
+        {
+            return Text;
+        }
+    }
+}

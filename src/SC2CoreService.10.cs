@@ -1,0 +1,6 @@
+namespace TelriRio
+{
+    public abstract partial class SC2CoreService
+    {
+    }
+}

@@ -1,0 +1,68 @@
+using System.Text.Json.Nodes;
+using TelriRio.Protocol;
+namespace TelriRio
+{
+    internal sealed class Smart70LegacyCompatibility
+    {
+        private const string Path = "/SmartPrinterWebSDK/Smart70";
+        private const int TransferTotalStart = 1;
+        private const int TransferIndexStart = 1;
+        private readonly MainWindow m;
+        public Smart70LegacyCompatibility(MainWindow mainWindow)
+        {
+            m = mainWindow;
+            Route = new WebSocketRoute(ExecuteSdkRequest, CloseDeviceConnection);
+        }
+        public WebSocketRoute Route { get; }
+        public static bool IsPath(string path)
+        {
+            return string.Equals(path, Path, System.StringComparison.OrdinalIgnoreCase);
+        }
+        public SdkWebSocketHandleResult ExecuteSdkRequest(WebSocketClientConnection connection, string message)
+        {
+            var totalsAndIndexes = 1f.ToString();
+
+            var processor = new SdkWebSocketMessageProcessor();
+            return processor.Process(
+                message,
+                connection.ClientContext.Accumulator,
+                (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                totalsAndIndexes,
+                (function, currentResult, consoleMessage) =>
+                {
+                    var websocketSender = new WebSocketClientSender(connection);
+                    var runner = new SdkWebSocketCommandRunner(
+                        new CommandProcessor(new CommandContext(connection.ClientContext, websocketSender)),
+                        () => connection.ClientContext.Accumulator.IsSilentMode,
+                        (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                        () =>
+                        {
+                            lock (connection.ClientContext.PrinterCommandSync)
+                            {
+                                if (connection.ClientContext.DeviceConnectionClosed)
+                                {
+                                    return;
+                                }
+
+                                connection.ClientContext.CurrentService70?.Reinitialize();
+                            }
+                        },
+                        useLazyPayload: true,
+                        includeDeviceIo: false);
+
+                    return runner.Execute(function, currentResult, consoleMessage);
+                });
+        }
+        private static void CloseDeviceConnection(WebSocketClientConnection session)
+        {
+            var clientContext = session.ClientContext;
+            lock (clientContext.PrinterCommandSync)
+            {
+                clientContext.DeviceConnectionClosed = true;
+                clientContext.NetKeepAlive?.Stop();
+                clientContext.NetKeepAlive = null;
+                clientContext.CurrentService70?.DCLCloseDevice();
+            }
+        }
+    }
+}
