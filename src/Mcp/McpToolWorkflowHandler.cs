@@ -1449,7 +1449,8 @@ namespace TelriRio.Mcp
 
         /// <summary>
         /// One fixed RF command. Its Arguments array is created once and shared by every card and
-        /// repeat that uses this step.
+        /// repeat that uses this step. The agent reads [slot, [bytes]]; a null slot keeps its
+        /// default contactless slot.
         /// </summary>
         private sealed class RfTransmitStep
         {
@@ -1458,7 +1459,7 @@ namespace TelriRio.Mcp
                 Phase = phase;
                 Command = command;
                 IsReadBack = isReadBack;
-                Arguments = new JsonArray(command);
+                Arguments = new JsonArray(null, new JsonArray(Convert.FromHexString(command).Select(b => (JsonNode)(int)b).ToArray()));
             }
 
             public string Phase { get; private set; }

@@ -1,0 +1,26 @@
+using System.Text.Json.Nodes;
+using TelriRio.Protocol;
+using Xunit;
+using static McpTestAgent;
+
+public class McpMendTests
+{
+    [Fact]
+    public void RfRepeatTest_DefaultMode_SendsSlotAndCommandBytes()
+    {
+        using var agent = new McpTestAgent((call, accumulator) => Ok("90 00"));
+
+        var result = Session(agent.Port, new[] { Call(1, "smart_rf_repeat_test", "{\"confirmed\":true,\"moveCard\":false,\"ejectEachCard\":false}") })[0]["result"];
+
+        var transmit = agent.Received.Select(envelope => envelope["functions"]["func0"]["SmartRFTransmit"]).First(arguments => arguments != null);
+        Assert.Equal("[null,[255,202,0,0,0]]", transmit.ToJsonString());
+        Assert.Null(result["isError"]);
+    }
+
+    private static JsonArray ReadStatus(string model, SdkCommandExecutionResult status)
+    {
+        using var agent = new McpTestAgent((call, accumulator) => status);
+        var result = Session(agent.Port, new[] { Call(1, "smart_read_status", "{\"model\":\"" + model + "\"}") })[0]["result"];
+        return result["structuredContent"]["status_decode"]["active"].AsArray();
+    }
+}
