@@ -17,6 +17,14 @@ public class McpMendTests
         Assert.Null(result["isError"]);
     }
 
+    [Fact]
+    public void ReadStatus_DecodesNamesThatShareAValue_OncePerWord()
+    {
+        var active = ReadStatus("smart81", Ok("0000000000000001 0000000000000400"));
+
+        Assert.Equal(new[] { "ms S81PS_M_INIT", "ef S81PS_F_RIBSEARCH" }, active.Select(item => item["field"] + " " + item["name"]));
+    }
+
     private static JsonArray ReadStatus(string model, SdkCommandExecutionResult status)
     {
         using var agent = new McpTestAgent((call, accumulator) => status);

@@ -754,11 +754,10 @@ namespace TelriRio.Mcp
                 return;
             }
 
-            Array values = Enum.GetValues(devCodeType);
-            foreach (object item in values)
+            // Names, not values, are walked: several registers reuse the same bit values.
+            foreach (string name in Enum.GetNames(devCodeType))
             {
-                ulong code = Convert.ToUInt64(item);
-                string name = Enum.GetName(devCodeType, item);
+                ulong code = Convert.ToUInt64(Enum.Parse(devCodeType, name));
                 if (code == 0 || string.IsNullOrEmpty(name) || name.IndexOf("MASK", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     continue;
