@@ -25,6 +25,14 @@ public class McpMendTests
         Assert.Equal(new[] { "ms S81PS_M_INIT", "ef S81PS_F_RIBSEARCH" }, active.Select(item => item["field"] + " " + item["name"]));
     }
 
+    [Fact]
+    public void ReadStatus_CategoryComesFromTheRegisterLetter()
+    {
+        var active = ReadStatus("smart81", Ok("0 0000000002000000"));
+
+        Assert.Equal("S81PS_F_MAGRW fail", active.Select(item => item["name"] + " " + item["category"]).Single());
+    }
+
     private static JsonArray ReadStatus(string model, SdkCommandExecutionResult status)
     {
         using var agent = new McpTestAgent((call, accumulator) => status);

@@ -798,16 +798,18 @@ namespace TelriRio.Mcp
         }
 
         /// <summary>
-        /// Checks run in a fixed order, so a name containing several markers takes the first one
-        /// found. Names with no marker fall back to "status".
+        /// The register letter after the first underscore decides, e.g. F in S81PS_F_MAGRW. Any
+        /// other letter falls back to "status".
         /// </summary>
         private static string GetStatusCategory(string name)
         {
-            if (name.IndexOf("_M", StringComparison.Ordinal) >= 0) return "motion";
-            if (name.IndexOf("_S", StringComparison.Ordinal) >= 0) return "status";
-            if (name.IndexOf("_E", StringComparison.Ordinal) >= 0) return "error";
-            if (name.IndexOf("_F", StringComparison.Ordinal) >= 0) return "fail";
-            return "status";
+            switch (name.Substring(name.IndexOf('_') + 1, 1))
+            {
+                case "M": return "motion";
+                case "E": return "error";
+                case "F": return "fail";
+                default: return "status";
+            }
         }
 
         /// <summary>
