@@ -33,6 +33,15 @@ public class McpMendTests
         Assert.Equal("S81PS_F_MAGRW fail", active.Select(item => item["name"] + " " + item["category"]).Single());
     }
 
+    [Fact]
+    public void ReadStatus_FailedReadIsNotDecoded()
+    {
+        // On a failed status read the agent leaves the progress seed "1" as the data.
+        var active = ReadStatus("auto", new SdkCommandExecutionResult(0x80000003, "1", "failed"));
+
+        Assert.Empty(active);
+    }
+
     private static JsonArray ReadStatus(string model, SdkCommandExecutionResult status)
     {
         using var agent = new McpTestAgent((call, accumulator) => status);

@@ -604,12 +604,12 @@ namespace TelriRio.Mcp
         }
 
         /// <summary>
-        /// Only the last SmartGetStatus result is decoded. If the status step failed or returned
-        /// nothing, the raw value is empty and "active" stays empty.
+        /// Only the last successful SmartGetStatus result is decoded. If the status step failed or
+        /// returned nothing, the raw value is empty and "active" stays empty.
         /// </summary>
         private static JsonObject CreateStatusDecode(McpToolCallRequest request, Protocol.SdkResponseEnvelope response)
         {
-            Protocol.SdkFunctionResult statusResult = response.Results.LastOrDefault(item => item.FunctionName == "SmartGetStatus");
+            Protocol.SdkFunctionResult statusResult = response.Results.LastOrDefault(item => item.FunctionName == "SmartGetStatus" && item.Success);
             string rawStatus = statusResult == null ? string.Empty : statusResult.Data;
             string requestedModel = ReadString(request.Arguments, "model", "auto");
             string model = ResolveStatusModel(requestedModel, rawStatus);
