@@ -42,6 +42,17 @@ public class McpMendTests
         Assert.Empty(active);
     }
 
+    [Fact]
+    public void WorkflowName_IgnoresCase_LikeTheToolLookup()
+    {
+        using var agent = new McpTestAgent((call, accumulator) => Ok("50"));
+
+        var result = Session(agent.Port, new[] { Call(1, "SMART_Check_Ribbon") })[0]["result"];
+
+        Assert.Equal("smart_check_ribbon", (string)result["structuredContent"]["workflow"]);
+        Assert.Equal(2, agent.Received.Count);
+    }
+
     private static JsonArray ReadStatus(string model, SdkCommandExecutionResult status)
     {
         using var agent = new McpTestAgent((call, accumulator) => status);

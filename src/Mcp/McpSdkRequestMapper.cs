@@ -95,6 +95,11 @@ namespace TelriRio.Mcp
             return new McpSdkRequest(tool, request);
         }
 
+        public string GetToolName(string toolName)
+        {
+            return registry.GetRequired(toolName).ToolName;
+        }
+
         public McpToolSafety GetSafety(string toolName)
         {
             return registry.GetRequired(toolName).Safety;

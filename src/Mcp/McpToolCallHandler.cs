@@ -71,6 +71,9 @@ public sealed class McpToolCallHandler
                 return CreateResultResponse(request.Id, DescribeErrorCode(request.Arguments));
             }
 
+            // The registry ignores case but workflows dispatch on the exact name, so the
+            // registered spelling is used from here on.
+            request = request.WithToolName(requestMapper.GetToolName(request.ToolName));
             if (requestMapper.IsWorkflow(request.ToolName))
             {
                 McpToolSafety workflowSafety = requestMapper.GetSafety(request.ToolName);

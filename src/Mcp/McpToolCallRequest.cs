@@ -42,6 +42,11 @@ public sealed class McpToolCallRequest
         get { return TryReadNumericId(Id); }
     }
 
+    public McpToolCallRequest WithToolName(string toolName)
+    {
+        return new McpToolCallRequest(Id, Method, toolName, Arguments, SdkArguments, Confirmed);
+    }
+
     public static McpToolCallRequest Parse(string json)
     {
         if (string.IsNullOrWhiteSpace(json))
