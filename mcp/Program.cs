@@ -21,7 +21,10 @@ public static class Program
             return 2;
         }
 
-        Serve(Console.In, Console.Out, port);
+        // UTF-8 both ways whatever the console code page, and "\n" line ends.
+        var input = new StreamReader(Console.OpenStandardInput(), new UTF8Encoding(false));
+        var output = new StreamWriter(Console.OpenStandardOutput(), new UTF8Encoding(false)) { NewLine = "\n" };
+        Serve(input, output, port);
         return 0;
     }
 
