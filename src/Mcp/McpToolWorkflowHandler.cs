@@ -604,12 +604,12 @@ namespace TelriRio.Mcp
         }
 
         /// <summary>
-        /// Only the last SmartGetStatus result is decoded. If the status step failed or returned
-        /// nothing, the raw value is empty and "active" stays empty.
+        /// Only the last successful SmartGetStatus result is decoded. If the status step failed or
+        /// returned nothing, the raw value is empty and "active" stays empty.
         /// </summary>
         private static JsonObject CreateStatusDecode(McpToolCallRequest request, Protocol.SdkResponseEnvelope response)
         {
-            Protocol.SdkFunctionResult statusResult = response.Results.LastOrDefault(item => item.FunctionName == "SmartGetStatus");
+            Protocol.SdkFunctionResult statusResult = response.Results.LastOrDefault(item => item.FunctionName == "SmartGetStatus" && item.Success);
             string rawStatus = statusResult == null ? string.Empty : statusResult.Data;
             string requestedModel = ReadString(request.Arguments, "model", "auto");
             string model = ResolveStatusModel(requestedModel, rawStatus);
@@ -754,11 +754,10 @@ namespace TelriRio.Mcp
                 return;
             }
 
-            Array values = Enum.GetValues(devCodeType);
-            foreach (object item in values)
+            // Names, not values, are walked: several registers reuse the same bit values.
+            foreach (string name in Enum.GetNames(devCodeType))
             {
-                ulong code = Convert.ToUInt64(item);
-                string name = Enum.GetName(devCodeType, item);
+                ulong code = Convert.ToUInt64(Enum.Parse(devCodeType, name));
                 if (code == 0 || string.IsNullOrEmpty(name) || name.IndexOf("MASK", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     continue;
@@ -799,16 +798,18 @@ namespace TelriRio.Mcp
         }
 
         /// <summary>
-        /// Checks run in a fixed order, so a name containing several markers takes the first one
-        /// found. Names with no marker fall back to "status".
+        /// The register letter after the first underscore decides, e.g. F in S81PS_F_MAGRW. Any
+        /// other letter falls back to "status".
         /// </summary>
         private static string GetStatusCategory(string name)
         {
-            if (name.IndexOf("_M", StringComparison.Ordinal) >= 0) return "motion";
-            if (name.IndexOf("_S", StringComparison.Ordinal) >= 0) return "status";
-            if (name.IndexOf("_E", StringComparison.Ordinal) >= 0) return "error";
-            if (name.IndexOf("_F", StringComparison.Ordinal) >= 0) return "fail";
-            return "status";
+            switch (name.Substring(name.IndexOf('_') + 1, 1))
+            {
+                case "M": return "motion";
+                case "E": return "error";
+                case "F": return "fail";
+                default: return "status";
+            }
         }
 
         /// <summary>
@@ -1449,7 +1450,8 @@ namespace TelriRio.Mcp
 
         /// <summary>
         /// One fixed RF command. Its Arguments array is created once and shared by every card and
-        /// repeat that uses this step.
+        /// repeat that uses this step. The agent reads [slot, [bytes]]; a null slot keeps its
+        /// default contactless slot.
         /// </summary>
         private sealed class RfTransmitStep
         {
@@ -1458,7 +1460,7 @@ namespace TelriRio.Mcp
                 Phase = phase;
                 Command = command;
                 IsReadBack = isReadBack;
-                Arguments = new JsonArray(command);
+                Arguments = new JsonArray(null, new JsonArray(Convert.FromHexString(command).Select(b => (JsonNode)(int)b).ToArray()));
             }
 
             public string Phase { get; private set; }
