@@ -117,7 +117,7 @@ namespace SC70
                 case 0x86:      // authenticate: 01 00 block keytype keyslot
                     if (lc != 5 || a.Length < 10 || a[7] >= 64)
                         return Sw(0x67, 0x00);
-                    bool ok = rfKeys.TryGetValue(a[9], out var key) && Authenticate(a[7], a[8], key);
+                    bool ok = Authenticate(a[7], a[8], RfKey(a[9]));
                     return ok ? Sw(0x90, 0x00) : Sw(0x63, 0x00);
                 case 0xB0:      // read one block
                     if (p2 >= 64 || p2 / 4 != authSector)
@@ -144,7 +144,7 @@ namespace SC70
             if (a.Length < 5 + lc)
                 return Sw(0x67, 0x00);
             byte blk = lc > 0 ? a[5] : (byte)0xFF;
-            rfKeys.TryGetValue(0xFD, out var key);
+            var key = RfKey(0xFD);
             switch (ins)
             {
                 case 0x00:      // card serial number: result, 8 card info bytes, length type 01, serial
@@ -172,6 +172,10 @@ namespace SC70
                     return Sw(0x6D, 0x00);
             }
         }
+
+        /// <summary>Reader key slots hold the transport key FF..FF until a key is loaded.</summary>
+        private byte[] RfKey(byte slot) =>
+            rfKeys.TryGetValue(slot, out var key) ? key : new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
         /// <summary>Key type 0x60 checks key A (trailer bytes 0-5), 0x61 key B (bytes 10-15).</summary>
         private bool Authenticate(byte block, byte keyType, byte[] key)
