@@ -35,6 +35,8 @@ namespace SC70
         private const int RIBBON_TYPE = 1;      // a colour ribbon; types 3 to 6 would refuse panel 1
         private const int RIBBON_FULL = 250;
 
+        // The preemption flag, card position and counters, and the drawing and print records below
+        // are the printer's own state; the callers never read them back (no call for it exists).
         private bool opened;
         private bool preempted;
         private readonly HashSet<byte> manual = new HashSet<byte>();
