@@ -64,6 +64,7 @@ namespace TelriRio
             CommandMap.Add(func_header + "MagWrite", (JsonArrayOperation)agent_service.MagWriteAction2);
             CommandMap.Add(func_header + "GetBRVersion", (JsonArrayOperationWithResult)agent_service.GetLamiVersion);
             CommandMap[func_header + "RFPolling"] = (JsonArrayOperation)agent_service.RFControl;//overrides
+            CommandMap.Add(func_header + "ICPowerOn2", (JsonArrayOperationWithResult)agent_service.ICPowerOn2);
 
             // The network commands below all use the indexer, so each works whether or not the
             // core table already defines the name.

@@ -4,6 +4,8 @@ namespace TelriRio
 {
     public partial class Lib
     {
+        public const uint DLS_SUCCESS = 0;
+
         /// <summary>
         /// Parses decimal integers into a zero-filled array of exactly length; extra slots stay 0.
         /// </summary>
@@ -125,6 +127,19 @@ namespace TelriRio
                 (byte)(value & 0xFF),
                 (byte)((value >> 8) & 0xFF)
             ];
+        }
+
+        /// <summary>
+        /// Depth-first search of the visual tree for the first child of type T.
+        /// </summary>
+        public static T GetChildObject<T>(System.Windows.DependencyObject parent) where T : System.Windows.DependencyObject {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++) {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                var found = child as T ?? GetChildObject<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
     }
 }

@@ -126,6 +126,23 @@ namespace TelriRio
             CommandMap.Add(func_header + "NetGetUserList", new JsonArrayOperationWithResult(common_service.NetGetUserList));
             CommandMap.Add(func_header + "NetGetVersion", new JsonArrayOperationWithResult(common_service.NetGetVersion));
             CommandMap.Add(func_header + "NetUpgrade", new JsonArrayOperation(common_service.NetUpgrade));
+            CommandMap.Add(func_header + "ToggleRunTest", new JsonArrayOperation(common_service.ToggleRunTest));
+            CommandMap.Add(func_header + "ICInit", new JsonArrayOperation(common_service.ICInit));
+            CommandMap.Add(func_header + "ICGetReaderCount", new JsonArrayOperationWithResult(common_service.ICGetReaderCount));
+            CommandMap.Add(func_header + "GetICReaderInfo", new JsonArrayOperationWithResult(common_service.GetICReaderInfo));
+            CommandMap.Add(func_header + "GetSIMReaderInfo", new JsonArrayOperationWithResult(common_service.GetSIMReaderInfo));
+            CommandMap.Add(func_header + "ICContact", new JsonArrayOperation(common_service.ICContact));
+            CommandMap.Add(func_header + "ICUninit", new JsonArrayOperation(common_service.ICUninit));
+            CommandMap.Add(func_header + "NetSetSysConfig", new JsonArrayOperation(common_service.NetSetSysConfig));
+            CommandMap.Add(func_header + "NetGetSvcConfig", new JsonArrayOperationWithResult(common_service.NetGetSvcConfig));
+            CommandMap.Add(func_header + "NetSetSvcConfig", new JsonArrayOperation(common_service.NetSetSvcConfig));
+            CommandMap.Add(func_header + "NetGetOCPConfig", new JsonArrayOperationWithResult(common_service.NetGetOCPConfig));
+            CommandMap.Add(func_header + "NetSetOCPConfig", new JsonArrayOperation(common_service.NetSetOCPConfig));
+            CommandMap.Add(func_header + "NetGetSotiConfig", new JsonArrayOperationWithResult(common_service.NetGetSotiConfig));
+            CommandMap.Add(func_header + "NetSetSotiConfig", new JsonArrayOperation(common_service.NetSetSotiConfig));
+            CommandMap.Add(func_header + "NetAddUser", new JsonArrayOperation(common_service.NetAddUser));
+            CommandMap.Add(func_header + "NetDeleteUser", new JsonArrayOperation(common_service.NetDeleteUser));
+            CommandMap.Add(func_header + "NetChangePassword", new JsonArrayOperation(common_service.NetChangePassword));
         }
 
         public uint ExecuteCommand(CommandPayload payload, CommandContext ctx)

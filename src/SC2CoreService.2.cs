@@ -137,7 +137,7 @@ namespace TelriRio
 
                     default:
                         console_msg = "failed : this device is not supported yet";
-                        break;
+                        return (uint)ERROR_CODE.ERR_INVALID_PARAM;
                 }
             }
 
@@ -340,7 +340,7 @@ namespace TelriRio
 
                 default:
                     console_msg = "failed : this printer model is not supported yet";
-                    break;
+                    return (uint)ERROR_CODE.ERR_INVALID_PARAM;
             }
 
             if (ret != 0)

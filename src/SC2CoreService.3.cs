@@ -169,10 +169,10 @@ namespace TelriRio
                     int curr = rest < chunk ? rest : chunk;
                     Array.Copy(payload, sent, buf, 0, curr);
                     sent += curr;
-                    // The result of each write overwrites iret, but the loop does not check it. A
-                    // failed chunk does not stop the loop, and only the result of the last write
-                    // reaches the check below.
+                    // A failed chunk stops the loop, and its result reaches the check below.
                     iret = smart.WriteData(buf, curr);
+                    if (iret != 0)
+                        break;
 
                     // 진행률
                     float percent = (float)sent / (float)totalSize;
@@ -191,9 +191,8 @@ namespace TelriRio
             }
             else
             {
-                // iret is still 0 on this path, so the check below does not catch it. The method
-                // goes on to return success with func_result set to "1".
                 console_msg = "failed : Device is not connected";
+                return (uint)ERROR_CODE.ERR_DEVICE_NOT_CONNECTED;
             }
 
             if (iret != 0)
@@ -763,6 +762,7 @@ namespace TelriRio
             }
 
             device_session.SetCardAtr(btATR);
+            func_result = Bin2Str(btATR);
 
             return iret;
         }

@@ -316,7 +316,7 @@ namespace TelriRio
             // Service, OCP, SOTI, cloud and user-list calls are refused on USB and USBNET links.
             // Get returns 0x80000307, set returns 0x80000308, and the user list returns
             // 0x80000309.
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000307;
@@ -357,7 +357,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000308;
@@ -398,7 +398,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000307;
@@ -440,7 +440,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000308;
@@ -480,7 +480,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000307;
@@ -526,7 +526,7 @@ namespace TelriRio
 
             // Unlike the other setters, this one does not close an open network session before
             // sending.
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000308;
@@ -554,7 +554,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000307;
@@ -589,7 +589,7 @@ namespace TelriRio
 
             var func_arg_count = func_args.Count;
            
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000308;
@@ -623,7 +623,7 @@ namespace TelriRio
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
             
-            if (IsConnectType(SC2DeviceSessionManager.ConnectOption.USB) || IsConnectType(SC2DeviceSessionManager.ConnectOption.USBNET))
+            if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
                 return 0x80000309;
@@ -1175,7 +1175,7 @@ namespace TelriRio
 
             // A DUALi reader holding an old MIFARE Classic card uses its own read and write
             // opcodes, so the standard pair is replaced rather than added to.
-            if (IsDUALi(DeviceCtx.RfReader) && CheckCardType(device_session.CardAtr, DeviceCtx.RfReader) == RF_CARD_MFC_OLD)
+            if (IsDUALi(DeviceCtx.RfReader) && CheckCardType(device_session.CardAtr, DeviceCtx.RfReader) == RFType.MIFARE)
             {
                 isReadOrWrite_1 = (cmd[0] == 0xFD) && (cmd[1] == 0x35);
                 isReadOrWrite_2 = (cmd[0] == 0xFD) && (cmd[1] == 0x37);

@@ -1,5 +1,3 @@
-using ValrarixSmartWebService;
-using ValrarixSmartWebService.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,8 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static ValrarixSmartWebService.SC2.AppMethod.SCardMethod;
-using static ValrarixSmartWebService.SC2.AppMethod.ContactMethod;
 
 namespace TelriRio;
 
@@ -319,8 +315,6 @@ public abstract partial class SC2CoreService
     }
     protected bool IsConnectType(ConnectOption connect_option)
     {
-        // Only the PROTO_MASK bits of the stored type are compared, so connect_option should hold
-        // protocol bits only.
         return ((DeviceCtx.ConnectionType & ConnectOption.PROTO_MASK) == connect_option);
     }
     protected bool IsDeviceOpened()
@@ -391,7 +385,7 @@ public abstract partial class SC2CoreService
     /// afterwards. A failed close is reported in the second tuple slot and a failed reconnect in
     /// the first. func always runs, even if the close failed.
     /// </summary>
-    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection<T>(
+    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection(
         Func<uint> func)
     {
         var connected = IsNetServerDisconnected();
@@ -419,7 +413,7 @@ public abstract partial class SC2CoreService
     /// Opens a session only if none is connected and closes it again after func, so a session that
     /// was already open stays open.
     /// </summary>
-    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection2<T>(
+    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection2(
         Func<uint> func)
     {
         var connected = IsNetServerConnected();
@@ -445,27 +439,21 @@ public abstract partial class SC2CoreService
     }
     /// <summary>
     /// Tries func with input, and if it fails tries the other device number: 1 switches to 2, and
-    /// anything else switches to 1. The tuple holds the error codes of the first and second
-    /// attempt, with 0 for an attempt that succeeded or never ran. For example, if input 1 fails
-    /// with E and 2 succeeds, the result is (E, 0).
+    /// anything else switches to 1. The tuple holds the device number tried last and its result,
+    /// so a failure on 1 followed by a success on 2 gives (2, 0).
     /// </summary>
-    protected (uint ret, uint retFb) ExecuteWithDevFallback<T, TResult>(
+    protected (int UsedDev, uint Ret) ExecuteWithDevFallback(
         int input,
         Func<int, uint> func)
     {
-        uint result = 0;
-        uint[] results = new uint[2];
         int trial = input;
-        for (int i = 0; i < 2; i++)
+        uint result = func(trial);
+        if (result != 0)
         {
-            result = func(trial);
-            if (result == 0)
-                break;
-
-            results[i] = result;
             trial = (trial == 1) ? 2 : 1;
+            result = func(trial);
         }
-        return (results[0], results[1]);
+        return (trial, result);
     }
 
     /// <summary>

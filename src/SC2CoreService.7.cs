@@ -1,4 +1,3 @@
-using ValrarixGeneralWebSdk;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices.Marshalling;
 using System.Text.Json;

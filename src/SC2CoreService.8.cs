@@ -1,5 +1,5 @@
 using SC2;
-using SC2.SmartComm2;
+using static SC2.SmartComm2;
 using System.Data.SqlTypes;
 using System.Net.NetworkInformation;
 using System.Numerics;

@@ -1,5 +1,4 @@
 using SC2;
-using SmartService2;
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text.Encodings.Web;

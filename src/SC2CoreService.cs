@@ -16,7 +16,7 @@ using SC2;
 /// Device facts (description, pid, group, readers, connection type, state) live in the bound
 /// session's context, not in this object.
 /// </summary>
-public abstract class SC2CoreService
+public abstract partial class SC2CoreService
 {
     protected readonly CSC2 smart;
 

@@ -32,7 +32,7 @@ namespace TelriRio
                 {
                     var websocketSender = new WebSocketClientSender(connection);
                     var runner = new SdkWebSocketCommandRunner(
-                        new CommandProcessor(new CommandContext(connection.ClientContext, websocketSender)),
+                        new CommandProcessor(m, new CommandContext(connection.ClientContext, websocketSender)),
                         () => connection.ClientContext.Accumulator.IsSilentMode,
                         (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
                         () =>
@@ -47,8 +47,8 @@ namespace TelriRio
                                 connection.ClientContext.CurrentService70?.Reinitialize();
                             }
                         },
-                        useLazyPayload: true,
-                        includeDeviceIo: false);
+                        useSmart70: true,
+                        failureLogUsesSilentMode: false);
 
                     return runner.Execute(function, currentResult, consoleMessage);
                 });

@@ -13,6 +13,8 @@ namespace TelriRio
             CommandMap[func_header + "OpenDevice"] = (JsonArrayOperation)smart2_service.OpenDeviceWithMatchMethod;
             CommandMap[func_header + "DCLOpenDevice"] = (JsonArrayOperation)smart2_service.DCLOpenDeviceWithMatchMethod;
             CommandMap[func_header + "DCLOpenDeviceEx"] = (JsonArrayOperation)smart2_service.DCLOpenDeviceExWithMatchMethod;
+            CommandMap.Add(func_header + "Fan1Off", (JsonArrayOperation)smart2_service.Fan1Off);
+            CommandMap.Add(func_header + "Fan2Off", (JsonArrayOperation)smart2_service.Fan2Off);
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Drawing;
 
 using SC2;
-using SC2.CSC2;
+using static SC2.CSC2;
 
 namespace TelriRio
 {

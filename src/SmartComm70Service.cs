@@ -1,4 +1,4 @@
-using TelriRio.SC70;
+using SC70;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -377,7 +377,7 @@ namespace TelriRio
             int Major = 0;
             int Minor = 0;
             err = smart.GetVRInfo(mod_id, Control_value, ref Major, ref Minor);
-            func_result = String.Format("X", Major, Minor);
+            func_result = String.Format("{0:X2} {1:X2}", Major, Minor);
             if (err != 0)
             {
                 console_msg = "failed";
@@ -967,7 +967,7 @@ namespace TelriRio
                 return err;
             }
 
-            smart.SetFinCallback(Marshal.GetFunctionPointerForDelegate(pfncbFin));
+            err = smart.SetFinCallback(Marshal.GetFunctionPointerForDelegate(pfncbFin));
             if (err != 0)
             {
                 console_msg = "failed";
@@ -2042,7 +2042,7 @@ namespace TelriRio
             int len = 0;
 
             console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(card_apdu));
-            err = smart.ICTransmit(mod1, card_apdu, card_apdu.Length, ref test_receive, ref len);
+            err = smart.ICTransmit(channel, card_apdu, card_apdu.Length, ref test_receive, ref len);
 
             if (err == 0)
             {

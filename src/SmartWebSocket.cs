@@ -123,8 +123,8 @@ namespace TelriRio
                                 connection.ClientContext.CurrentService?.Reinitialize();
                             }
                         },
-                        useLazyPayload: false,
-                        includeDeviceIo: true);
+                        useSmart70: false,
+                        failureLogUsesSilentMode: true);
 
                     return runner.Execute(function, initialResult, consoleMessage);
                 });

@@ -21,7 +21,8 @@ namespace TelriRio
         NONE = 0,
         USB = 1,
         USBNET = 2,
-        NET = 3
+        NET = 3,
+        PROTO_MASK = 0x3
     }
 
     public enum MatchOption : int
@@ -55,6 +56,19 @@ namespace TelriRio
         BEFORE = 0,
         IN_PROGRESS = 1,
         END = 2
+    }
+
+    /// <summary>
+    /// Incoming MoveSensor codes, translated to the library's MOVESET_SENSOR values.
+    /// </summary>
+    public enum MoveSensorCmd : int
+    {
+        MOVESET_SENSOR_BACK = 0,
+        MOVESET_SENSOR_FRONT = 1,
+        MOVESET_SENSOR_FROM_BACK_TO_RF = 2,
+        MOVESET_SENSOR_FROM_BACK_TO_IC = 3,
+        MOVESET_SENSOR_RF_TO_RF = 4,
+        MOVESET_SENSOR_RF_TO_IC = 5
     }
 
     public enum CommandRouterKind : int
