@@ -130,9 +130,10 @@ namespace TelriRio
         }
 
         /// <summary>
-        /// Depth-first search of the visual tree for the first child of type T.
+        /// Depth-first search of the visual tree for the first child of type T. T has no WPF
+        /// constraint, so loading Lib needs no WPF assembly.
         /// </summary>
-        public static T GetChildObject<T>(System.Windows.DependencyObject parent) where T : System.Windows.DependencyObject {
+        public static T GetChildObject<T>(System.Windows.DependencyObject parent) where T : class {
             for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++) {
                 var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
                 var found = child as T ?? GetChildObject<T>(child);
