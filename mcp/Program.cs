@@ -67,18 +67,9 @@ public static class Program
         if (!File.Exists(path))
             return false;
 
-        string section = string.Empty;
-        foreach (string raw in File.ReadLines(path))
-        {
-            string line = raw.Trim();
-            string[] pair = line.Split('=', 2);
-            if (line.StartsWith('['))
-                section = line.Trim('[', ']').Trim();
-            else if (pair.Length == 2 && section.Equals("settings", StringComparison.OrdinalIgnoreCase) && pair[0].Trim().Equals("websocket_port", StringComparison.OrdinalIgnoreCase))
-                return int.TryParse(pair[1].Trim(), out port);
-        }
-
-        return false;
+        var ini = new IniFile();
+        ini.Load(path);
+        return int.TryParse(ini["settings"]["websocket_port"], out port);
     }
 
     /// <summary>

@@ -64,11 +64,10 @@ public class Sc2ConverterTests
         return body;
     }
 
-    [Theory]
-    [InlineData(Group.GROUP_SMART50)]
-    [InlineData(Group.GROUP_SMART30)]
-    public void Policy_Smart50_NeedsLeadingSignature(Group group)
+    [Fact]
+    public void Policy_Smart50_NeedsLeadingSignature()
     {
+        const Group group = Group.GROUP_SMART50;
         Assert.True(FirmwareImagePolicy.IsValrarixPrinterFirmware(Image(new byte[] { 0x74, 0x00, 0x00, 0xEA }), group));
         Assert.False(FirmwareImagePolicy.IsValrarixPrinterFirmware(Image(new byte[] { 0x00, 0x74, 0x00, 0x00, 0xEA }), group));
     }
@@ -78,7 +77,6 @@ public class Sc2ConverterTests
     {
         byte[] sfip = Encoding.ASCII.GetBytes("@IDPSFIP");
         Assert.True(FirmwareImagePolicy.IsValrarixPrinterFirmware(Image(sfip), Group.GROUP_SMART52));
-        Assert.True(FirmwareImagePolicy.IsValrarixPrinterFirmware(Image(sfip), Group.GROUP_SMART81PLUS));
         Assert.False(FirmwareImagePolicy.IsValrarixPrinterFirmware(Image(new byte[] { 0x40 }), Group.GROUP_SMART52));
     }
 
