@@ -108,89 +108,363 @@ namespace SC2
         // Public part shared by the four DEVMODE structs.
         public struct DEVMODE_PUBLIC
         {
-            public string dmDeviceName; public short dmSpecVersion; public short dmDriverVersion; public short dmSize; public short dmDriverExtra;
-            public int dmFields; public short dmOrientation; public short dmPaperSize; public short dmPaperLength; public short dmPaperWidth; public
-            short dmScale; public short dmCopies; public short dmDefaultSource; public short dmPrintQuality; public short dmColor; public short
-            dmDuplex; public short dmYResolution; public short dmTTOption; public short dmCollate; public string dmFormName; public short dmLogPixels;
-            public int dmBitsPerPel; public int dmPelsWidth; public int dmPelsHeight; public int dmDisplayFlags; public int dmDisplayFrequency; public
-            int dmICMMethod; public int dmICMIntent; public int dmMediaType; public int dmDitherType; public int dmReserved1; public int dmReserved2;
-            public int dmPanningWidth; public int dmPanningHeight;
+            public string dmDeviceName;
+            public short dmSpecVersion;
+            public short dmDriverVersion;
+            public short dmSize;
+            public short dmDriverExtra;
+            public int dmFields;
+            public short dmOrientation;
+            public short dmPaperSize;
+            public short dmPaperLength;
+            public short dmPaperWidth;
+            public short dmScale;
+            public short dmCopies;
+            public short dmDefaultSource;
+            public short dmPrintQuality;
+            public short dmColor;
+            public short dmDuplex;
+            public short dmYResolution;
+            public short dmTTOption;
+            public short dmCollate;
+            public string dmFormName;
+            public short dmLogPixels;
+            public int dmBitsPerPel;
+            public int dmPelsWidth;
+            public int dmPelsHeight;
+            public int dmDisplayFlags;
+            public int dmDisplayFrequency;
+            public int dmICMMethod;
+            public int dmICMIntent;
+            public int dmMediaType;
+            public int dmDitherType;
+            public int dmReserved1;
+            public int dmReserved2;
+            public int dmPanningWidth;
+            public int dmPanningHeight;
         }
         public struct OEM_EXTRA { public int dwSize, dwSignature, dwVersion; }
         public struct OEMDEV50
         {
-            public int dwDocPrintSide; public OEM_EXTRA dmOEMExtra; public int dwCCMain; public int dwCCYellow; public int dwCCMagenta; public int
-            dwCCCyan; public int dwCCBlack; public int dwCCOverlay; public int dwDocRibbonSplit; public int dwDocFlip; public int dwBPText; public int
-            dwBPDot; public int dwBPThreshold; public int dwBPDitherDegree; public int dwEdgeSize; public int dwEjectCard; public int dwErase; public
-            int dwDocHeatControl; public int dwMSTrack1; public int dwMSTrack2; public int dwMSTrack3; public int dwJISTrack; public int
-            dwManualEncoding; public string strMSTrack1; public string strMSTrack2; public string strMSTrack3; public string strJISTrack; public int
-            dwDocSupply; public int dwDocTray; public int dwDocRibbon; public int dwDocResin; public int dwDocQuality; public int dwDocColor; public
-            int dwDocDither; public int dwDocMediaFront; public int dwDocMediaBack; public int dwDocLaminateSide; public int reserved; public string
-            strDocMediaUserFront; public string strDocMediaUserBack;
+            public int dwDocPrintSide;
+            public OEM_EXTRA dmOEMExtra;
+            public int dwCCMain;
+            public int dwCCYellow;
+            public int dwCCMagenta;
+            public int dwCCCyan;
+            public int dwCCBlack;
+            public int dwCCOverlay;
+            public int dwDocRibbonSplit;
+            public int dwDocFlip;
+            public int dwBPText;
+            public int dwBPDot;
+            public int dwBPThreshold;
+            public int dwBPDitherDegree;
+            public int dwEdgeSize;
+            public int dwEjectCard;
+            public int dwErase;
+            public int dwDocHeatControl;
+            public int dwMSTrack1;
+            public int dwMSTrack2;
+            public int dwMSTrack3;
+            public int dwJISTrack;
+            public int dwManualEncoding;
+            public string strMSTrack1;
+            public string strMSTrack2;
+            public string strMSTrack3;
+            public string strJISTrack;
+            public int dwDocSupply;
+            public int dwDocTray;
+            public int dwDocRibbon;
+            public int dwDocResin;
+            public int dwDocQuality;
+            public int dwDocColor;
+            public int dwDocDither;
+            public int dwDocMediaFront;
+            public int dwDocMediaBack;
+            public int dwDocLaminateSide;
+            public int reserved;
+            public string strDocMediaUserFront;
+            public string strDocMediaUserBack;
         }
         public struct OEMDEV51
         {
-            public OEM_EXTRA dmOEMExtra; public int dwASMain; public int dwASYellow; public int dwASMagenta; public int dwASCyan; public int
-            dwASBlack; public int dwASOverlay; public int dwASCorrectColor; public int dwASCorrectMono; public int dwASCorrectOverlay; public int
-            dwASBPText; public int dwASBPDot; public int dwASBPThreshold; public int dwASBPDitherDegree; public int dwASBPResin; public int
-            dwASBPResinOnly; public int dwASErase; public int dwASFastAlignment; public int dwASWaitRFUse; public int dwASWaitRFSide; public int
-            dwASWaitRFPos; public int dwASWaitRFTime; public int dwASWaitICUse; public int dwASWaitICSide; public int dwASWaitICPos; public int
-            dwASWaitICTime; public int dwASResolution; public byte[] btAsReserved; public int dwIOSupply; public int dwIOTray; public int dwPrtUse;
-            public int dwPrtSide; public int dwPrtColorFront; public int dwPrtColorBack; public int dwPrtFlipFront; public int dwPrtFlipBack; public
-            int dwPrtMediaFront; public int dwPrtMediaBack; public string strPrtMediaUserFront; public string strPrtMediaUserBack; public int
-            dwPrtRibbon; public int dwPrtSpeed; public int dwPrtQuality; public int dwPrtDither; public int dwPrtHeatControl; public int
-            dwPrtRibbonSplit; public int dwPrtAntiAliasing; public int dwPrtOptions; public byte[] btPrtReserved; public int dwLamUse; public int
-            dwLamSide; public int dwLamOverlay; public byte[] btLamReserved; public int dwEncUse; public int dwEncSide; public int dwEncCoer; public
-            int dwEncMagRepeat; public int dwEncMagFlipBefore; public int dwEncMagFlipAfter; public int dwEncUseUserOption; public int
-            dwEncUserHeadValue; public int dwEncFormat1; public int dwEncFormat2; public int dwEncFormat3; public int dwEncFormatJ; public int
-            dwEncDensity1; public int dwEncDensity2; public int dwEncDensity3; public int dwEncDensityJ; public int dwEncOption1; public int
-            dwEncOption2; public int dwEncOption3; public int dwEncOptionJ; public string strEncTrack1; public string strEncTrack2; public string
-            strEncTrack3; public string strEncJISTrack; public string strEncMSST1; public string strEncMSST2; public string strEncMSST3; public string
-            strEncMSSTJ; public string strEncMSET1; public string strEncMSET2; public string strEncMSET3; public string strEncMSETJ; public byte[]
-            btEncReserved; public byte[] reserved;
+            public OEM_EXTRA dmOEMExtra;
+            public int dwASMain;
+            public int dwASYellow;
+            public int dwASMagenta;
+            public int dwASCyan;
+            public int dwASBlack;
+            public int dwASOverlay;
+            public int dwASCorrectColor;
+            public int dwASCorrectMono;
+            public int dwASCorrectOverlay;
+            public int dwASBPText;
+            public int dwASBPDot;
+            public int dwASBPThreshold;
+            public int dwASBPDitherDegree;
+            public int dwASBPResin;
+            public int dwASBPResinOnly;
+            public int dwASErase;
+            public int dwASFastAlignment;
+            public int dwASWaitRFUse;
+            public int dwASWaitRFSide;
+            public int dwASWaitRFPos;
+            public int dwASWaitRFTime;
+            public int dwASWaitICUse;
+            public int dwASWaitICSide;
+            public int dwASWaitICPos;
+            public int dwASWaitICTime;
+            public int dwASResolution;
+            public byte[] btAsReserved;
+            public int dwIOSupply;
+            public int dwIOTray;
+            public int dwPrtUse;
+            public int dwPrtSide;
+            public int dwPrtColorFront;
+            public int dwPrtColorBack;
+            public int dwPrtFlipFront;
+            public int dwPrtFlipBack;
+            public int dwPrtMediaFront;
+            public int dwPrtMediaBack;
+            public string strPrtMediaUserFront;
+            public string strPrtMediaUserBack;
+            public int dwPrtRibbon;
+            public int dwPrtSpeed;
+            public int dwPrtQuality;
+            public int dwPrtDither;
+            public int dwPrtHeatControl;
+            public int dwPrtRibbonSplit;
+            public int dwPrtAntiAliasing;
+            public int dwPrtOptions;
+            public byte[] btPrtReserved;
+            public int dwLamUse;
+            public int dwLamSide;
+            public int dwLamOverlay;
+            public byte[] btLamReserved;
+            public int dwEncUse;
+            public int dwEncSide;
+            public int dwEncCoer;
+            public int dwEncMagRepeat;
+            public int dwEncMagFlipBefore;
+            public int dwEncMagFlipAfter;
+            public int dwEncUseUserOption;
+            public int dwEncUserHeadValue;
+            public int dwEncFormat1;
+            public int dwEncFormat2;
+            public int dwEncFormat3;
+            public int dwEncFormatJ;
+            public int dwEncDensity1;
+            public int dwEncDensity2;
+            public int dwEncDensity3;
+            public int dwEncDensityJ;
+            public int dwEncOption1;
+            public int dwEncOption2;
+            public int dwEncOption3;
+            public int dwEncOptionJ;
+            public string strEncTrack1;
+            public string strEncTrack2;
+            public string strEncTrack3;
+            public string strEncJISTrack;
+            public string strEncMSST1;
+            public string strEncMSST2;
+            public string strEncMSST3;
+            public string strEncMSSTJ;
+            public string strEncMSET1;
+            public string strEncMSET2;
+            public string strEncMSET3;
+            public string strEncMSETJ;
+            public byte[] btEncReserved;
+            public byte[] reserved;
         }
         public struct OEMDEV52
         {
-            public OEM_EXTRA dmOEMExtra; public int dwASMain; public int dwASYellow; public int dwASMagenta; public int dwASCyan; public int
-            dwASBlack; public int dwASOverlay; public int dwASCorrectColor; public int dwASCorrectMono; public int dwASCorrectOverlay; public int
-            dwASBPText; public int dwASBPDot; public int dwASBPThreshold; public int dwASBPDitherDegree; public int dwASBPResin; public int
-            dwASBPResinOnly; public int dwASErase; public int dwASFastAlignment; public int dwASWaitRFUse; public int dwASWaitRFSide; public int
-            dwASWaitRFPos; public int dwASWaitRFTime; public int dwASWaitICUse; public int dwASWaitICSide; public int dwASWaitICPos; public int
-            dwASWaitICTime; public int dwASResolution; public byte[] btAsReserved; public int dwIOSupply; public int dwIOTray; public int dwPrtUse;
-            public int dwPrtSide; public int dwPrtColorFront; public int dwPrtColorBack; public int dwPrtFlipFront; public int dwPrtFlipBack; public
-            int dwPrtMediaFront; public int dwPrtMediaBack; public string strPrtMediaUserFront; public string strPrtMediaUserBack; public int
-            dwPrtRibbon; public int dwPrtSpeed; public int dwPrtQuality; public int dwPrtDither; public int dwPrtHeatControl; public int
-            dwPrtRibbonSplit; public int dwPrtAntiAliasing; public int dwPrtOptions; public byte[] btPrtReserved; public int dwLamUse; public int
-            dwLamSide; public int dwLamOverlay; public byte[] btLamReserved; public int dwEncUse; public int dwEncSide; public int dwEncCoer; public
-            int dwEncMagRepeat; public int dwEncMagFlipBefore; public int dwEncMagFlipAfter; public int dwEncUseUserOption; public int
-            dwEncUserHeadValue; public int dwEncFormat1; public int dwEncFormat2; public int dwEncFormat3; public int dwEncFormatJ; public int
-            dwEncDensity1; public int dwEncDensity2; public int dwEncDensity3; public int dwEncDensityJ; public int dwEncOption1; public int
-            dwEncOption2; public int dwEncOption3; public int dwEncOptionJ; public string strEncTrack1; public string strEncTrack2; public string
-            strEncTrack3; public string strEncJISTrack; public string strEncMSST1; public string strEncMSST2; public string strEncMSST3; public string
-            strEncMSSTJ; public string strEncMSET1; public string strEncMSET2; public string strEncMSET3; public string strEncMSETJ; public int
-            dwEncJISOption; public byte[] btEncReserved; public byte[] reserved;
+            public OEM_EXTRA dmOEMExtra;
+            public int dwASMain;
+            public int dwASYellow;
+            public int dwASMagenta;
+            public int dwASCyan;
+            public int dwASBlack;
+            public int dwASOverlay;
+            public int dwASCorrectColor;
+            public int dwASCorrectMono;
+            public int dwASCorrectOverlay;
+            public int dwASBPText;
+            public int dwASBPDot;
+            public int dwASBPThreshold;
+            public int dwASBPDitherDegree;
+            public int dwASBPResin;
+            public int dwASBPResinOnly;
+            public int dwASErase;
+            public int dwASFastAlignment;
+            public int dwASWaitRFUse;
+            public int dwASWaitRFSide;
+            public int dwASWaitRFPos;
+            public int dwASWaitRFTime;
+            public int dwASWaitICUse;
+            public int dwASWaitICSide;
+            public int dwASWaitICPos;
+            public int dwASWaitICTime;
+            public int dwASResolution;
+            public byte[] btAsReserved;
+            public int dwIOSupply;
+            public int dwIOTray;
+            public int dwPrtUse;
+            public int dwPrtSide;
+            public int dwPrtColorFront;
+            public int dwPrtColorBack;
+            public int dwPrtFlipFront;
+            public int dwPrtFlipBack;
+            public int dwPrtMediaFront;
+            public int dwPrtMediaBack;
+            public string strPrtMediaUserFront;
+            public string strPrtMediaUserBack;
+            public int dwPrtRibbon;
+            public int dwPrtSpeed;
+            public int dwPrtQuality;
+            public int dwPrtDither;
+            public int dwPrtHeatControl;
+            public int dwPrtRibbonSplit;
+            public int dwPrtAntiAliasing;
+            public int dwPrtOptions;
+            public byte[] btPrtReserved;
+            public int dwLamUse;
+            public int dwLamSide;
+            public int dwLamOverlay;
+            public byte[] btLamReserved;
+            public int dwEncUse;
+            public int dwEncSide;
+            public int dwEncCoer;
+            public int dwEncMagRepeat;
+            public int dwEncMagFlipBefore;
+            public int dwEncMagFlipAfter;
+            public int dwEncUseUserOption;
+            public int dwEncUserHeadValue;
+            public int dwEncFormat1;
+            public int dwEncFormat2;
+            public int dwEncFormat3;
+            public int dwEncFormatJ;
+            public int dwEncDensity1;
+            public int dwEncDensity2;
+            public int dwEncDensity3;
+            public int dwEncDensityJ;
+            public int dwEncOption1;
+            public int dwEncOption2;
+            public int dwEncOption3;
+            public int dwEncOptionJ;
+            public string strEncTrack1;
+            public string strEncTrack2;
+            public string strEncTrack3;
+            public string strEncJISTrack;
+            public string strEncMSST1;
+            public string strEncMSST2;
+            public string strEncMSST3;
+            public string strEncMSSTJ;
+            public string strEncMSET1;
+            public string strEncMSET2;
+            public string strEncMSET3;
+            public string strEncMSETJ;
+            public int dwEncJISOption;
+            public byte[] btEncReserved;
+            public byte[] reserved;
         }
         public struct OEMDEV81
         {
-            public OEM_EXTRA dmOEMExtra; public int dwASMain; public int dwASYellow; public int dwASMagenta; public int dwASCyan; public int
-            dwASBlack; public int dwASResin; public int dwASCorrectColor; public int dwASCorrectMono; public int dwASCorrectOverlay; public int
-            dwASBPText; public int dwASBPDot; public int dwASBPThreshold; public int dwASBPDitherDegree; public int dwASBPResin; public int
-            dwASBPResinOnly; public int dwASErase; public int dwASFastAlignment; public int dwASWaitRFUse; public int dwASWaitRFSide; public int
-            dwASWaitRFPos; public int dwASWaitRFTime; public int dwASWaitICUse; public int dwASWaitICSide; public int dwASWaitICPos; public int
-            dwASWaitICTime; public int dwASResolution; public int dwASAllBase; public int dwASResinQuality; public int dwASResinHighQuality; public
-            int dwASContrast; public byte[] btAsReserved; public int dwIOSupply; public int dwIOTray; public int dwPrtUse; public int dwPrtSide;
-            public int dwPrtColorFront; public int dwPrtColorBack; public int dwPrtFlipFront; public int dwPrtFlipBack; public int dwPrtMediaFront;
-            public int dwPrtMediaBack; public string strPrtMediaUserFront; public string strPrtMediaUserBack; public int dwPrtRibbon; public int
-            dwPrtSpeed; public int dwPrtQuality; public int dwPrtDither; public int dwPrtHeatControl; public int dwPrtRibbonSplit; public int
-            dwPrtAntiAliasing; public int dwPrtColorSense; public int dwPrtOptions; public int dwPrtRetransferTemp; public int dwPrtRetransferSpeed;
-            public byte[] btPrtReserved; public int dwLamUse; public int dwLamSide; public int dwLamOverlay; public byte[] btLamReserved; public int
-            dwEncUse; public int dwEncSide; public int dwEncCoer; public int dwEncMagRepeat; public int dwEncMagFlipBefore; public int
-            dwEncMagFlipAfter; public int dwEncUseUserOption; public int dwEncUserHeadValue; public int dwEncFormat1; public int dwEncFormat2; public
-            int dwEncFormat3; public int dwEncFormatJ; public int dwEncDensity1; public int dwEncDensity2; public int dwEncDensity3; public int
-            dwEncDensityJ; public int dwEncOption1; public int dwEncOption2; public int dwEncOption3; public int dwEncOptionJ; public string
-            strEncTrack1; public string strEncTrack2; public string strEncTrack3; public string strEncJISTrack; public string strEncMSST1; public
-            string strEncMSST2; public string strEncMSST3; public string strEncMSSTJ; public string strEncMSET1; public string strEncMSET2; public
-            string strEncMSET3; public string strEncMSETJ; public int dwEncJISOption; public byte[] btEncReserved; public byte[] reserved;
+            public OEM_EXTRA dmOEMExtra;
+            public int dwASMain;
+            public int dwASYellow;
+            public int dwASMagenta;
+            public int dwASCyan;
+            public int dwASBlack;
+            public int dwASResin;
+            public int dwASCorrectColor;
+            public int dwASCorrectMono;
+            public int dwASCorrectOverlay;
+            public int dwASBPText;
+            public int dwASBPDot;
+            public int dwASBPThreshold;
+            public int dwASBPDitherDegree;
+            public int dwASBPResin;
+            public int dwASBPResinOnly;
+            public int dwASErase;
+            public int dwASFastAlignment;
+            public int dwASWaitRFUse;
+            public int dwASWaitRFSide;
+            public int dwASWaitRFPos;
+            public int dwASWaitRFTime;
+            public int dwASWaitICUse;
+            public int dwASWaitICSide;
+            public int dwASWaitICPos;
+            public int dwASWaitICTime;
+            public int dwASResolution;
+            public int dwASAllBase;
+            public int dwASResinQuality;
+            public int dwASResinHighQuality;
+            public int dwASContrast;
+            public byte[] btAsReserved;
+            public int dwIOSupply;
+            public int dwIOTray;
+            public int dwPrtUse;
+            public int dwPrtSide;
+            public int dwPrtColorFront;
+            public int dwPrtColorBack;
+            public int dwPrtFlipFront;
+            public int dwPrtFlipBack;
+            public int dwPrtMediaFront;
+            public int dwPrtMediaBack;
+            public string strPrtMediaUserFront;
+            public string strPrtMediaUserBack;
+            public int dwPrtRibbon;
+            public int dwPrtSpeed;
+            public int dwPrtQuality;
+            public int dwPrtDither;
+            public int dwPrtHeatControl;
+            public int dwPrtRibbonSplit;
+            public int dwPrtAntiAliasing;
+            public int dwPrtColorSense;
+            public int dwPrtOptions;
+            public int dwPrtRetransferTemp;
+            public int dwPrtRetransferSpeed;
+            public byte[] btPrtReserved;
+            public int dwLamUse;
+            public int dwLamSide;
+            public int dwLamOverlay;
+            public byte[] btLamReserved;
+            public int dwEncUse;
+            public int dwEncSide;
+            public int dwEncCoer;
+            public int dwEncMagRepeat;
+            public int dwEncMagFlipBefore;
+            public int dwEncMagFlipAfter;
+            public int dwEncUseUserOption;
+            public int dwEncUserHeadValue;
+            public int dwEncFormat1;
+            public int dwEncFormat2;
+            public int dwEncFormat3;
+            public int dwEncFormatJ;
+            public int dwEncDensity1;
+            public int dwEncDensity2;
+            public int dwEncDensity3;
+            public int dwEncDensityJ;
+            public int dwEncOption1;
+            public int dwEncOption2;
+            public int dwEncOption3;
+            public int dwEncOptionJ;
+            public string strEncTrack1;
+            public string strEncTrack2;
+            public string strEncTrack3;
+            public string strEncJISTrack;
+            public string strEncMSST1;
+            public string strEncMSST2;
+            public string strEncMSST3;
+            public string strEncMSSTJ;
+            public string strEncMSET1;
+            public string strEncMSET2;
+            public string strEncMSET3;
+            public string strEncMSETJ;
+            public int dwEncJISOption;
+            public byte[] btEncReserved;
+            public byte[] reserved;
         }
     }
 }
