@@ -12,17 +12,18 @@ namespace SC70
 {
     public partial class CSM70
     {
+        // Error values as in src/SM_GeneralError.cs.
         private const uint OK = 0;
-        private const uint ERR_NOT_OPENED = 0x80000001;
-        private const uint ERR_NO_DEVICE = 0x80000002;
-        private const uint ERR_BAD_MODULE = 0x80000003;
+        private const uint ERR_NOT_OPENED = 0x8000002A;
+        private const uint ERR_NO_DEVICE = 0x80000003;
+        private const uint ERR_BAD_MODULE = 0x80000001;
         private const uint ERR_BAD_PARAM = 0x80000004;
-        private const uint ERR_NO_CARD = 0x80000005;
-        private const uint ERR_CARD_INSIDE = 0x80000006;
-        private const uint ERR_NO_RIBBON = 0x80000007;
-        private const uint ERR_NO_JOB = 0x80000008;
-        private const uint ERR_NO_POWER = 0x80000009;
-        private const uint ERR_UNSUPPORTED = 0x8000000A;
+        private const uint ERR_NO_CARD = 0x8000000A;
+        private const uint ERR_CARD_INSIDE = 0x80000009;
+        private const uint ERR_NO_RIBBON = 0x8000001D;
+        private const uint ERR_NO_JOB = 0x80000019;
+        private const uint ERR_NO_POWER = 0x80000006;
+        private const uint ERR_UNSUPPORTED = 0x80000041;
         /// <summary>What the IsReady* waits treat as failure; anything else but 0 keeps them polling.</summary>
         private const uint NOT_READY_FAIL = 0xFFFFFFFF;
 
