@@ -63,17 +63,29 @@ public class McpServerTests
     }
 
     [Fact]
-    public void PreparePrinter_OpensThenReadsStatus_AndLaterCallsShareTheConnection()
+    public void PreparePrinter_RunsTheAgentCommands_AndLaterCallsShareTheConnection()
     {
-        using var agent = new McpTestAgent((call, accumulator) => Ok("0"));
+        // The agent side runs each function through the command layer and the simulated printer.
+        var printer = new AgentConnection();
+        using var agent = new McpTestAgent((call, accumulator) =>
+        {
+            var r = printer.Run(call.Name, call.Arguments.ToJsonString());
+            return new TelriRio.Protocol.SdkCommandExecutionResult(r.Code, r.Data, r.Msg);
+        });
 
-        var output = Session(agent.Port, new[] { Call(10, "smart_prepare_printer", "{\"device\":\"SMART-51 USB\"}"), Call(20, "smart_card_in") });
+        var output = Session(agent.Port, new[]
+        {
+            Call(10, "smart_prepare_printer", "{\"device\":\"SMART-81\"}"), Call(20, "smart_card_in"), Call(30, "smart_read_status"),
+        });
 
         Assert.Equal("smart_prepare_printer completed.", (string)output[0]["result"]["structuredContent"]["msg"]);
         Assert.Equal(
-            new[] { "{\"SmartDCLOpenDevice\":[\"SMART-51 USB\",2,3,1]}", "{\"SmartGetStatus\":[]}", "{\"SmartCardIn\":[]}" },
+            new[] { "{\"SmartDCLOpenDevice\":[\"SMART-81\",2,3,1]}", "{\"SmartGetStatus\":[]}", "{\"SmartCardIn\":[]}", "{\"SmartGetStatus\":[]}" },
             agent.Received.Select(envelope => envelope["functions"]["func0"].ToJsonString()));
+        Assert.Equal("S81PS_S_DETCARDENTRANCE", (string)output[2]["result"]["structuredContent"]["status_decode"]["active"][0]["name"]);
         Assert.Single(agent.Paths);
+        printer.Run("SmartCardEject");
+        printer.Run("SmartCloseDevice");
     }
 
     [Fact]
