@@ -14,20 +14,12 @@ namespace TelriRio
                 return client.CurrentRouter;
 
             client.CurrentSc2DeviceSession ??= new SC2DeviceSession();
-            if (kind == CommandRouterKind.Agent)
-            {
-                var service = new AgentWinService();
-                service.BindDeviceSession(client.CurrentSc2DeviceSession);
-                client.CurrentService = service;
-                client.CurrentRouter = new AgentWinRouter(service);
-            }
-            else
-            {
-                var service = new SmartComm2Service();
-                service.BindDeviceSession(client.CurrentSc2DeviceSession);
-                client.CurrentService = service;
-                client.CurrentRouter = new SmartComm2Router(service);
-            }
+            SC2CoreService service = kind == CommandRouterKind.Agent ? new AgentWinService() : new SmartComm2Service();
+            service.BindDeviceSession(client.CurrentSc2DeviceSession);
+            client.CurrentService = service;
+            client.CurrentRouter = service is AgentWinService agent
+                ? new AgentWinRouter(agent)
+                : new SmartComm2Router((SmartComm2Service)service);
             return client.CurrentRouter;
         }
 
