@@ -65,13 +65,8 @@ public class McpServerTests
     [Fact]
     public void PreparePrinter_RunsTheAgentCommands_AndLaterCallsShareTheConnection()
     {
-        // The agent side runs each function through the command layer and the simulated printer.
         var printer = new AgentConnection();
-        using var agent = new McpTestAgent((call, accumulator) =>
-        {
-            var r = printer.Run(call.Name, call.Arguments.ToJsonString());
-            return new TelriRio.Protocol.SdkCommandExecutionResult(r.Code, r.Data, r.Msg);
-        });
+        using var agent = PrinterAgent(printer);
 
         var output = Session(agent.Port, new[]
         {
@@ -85,6 +80,26 @@ public class McpServerTests
         Assert.Equal("S81PS_S_DETCARDENTRANCE", (string)output[2]["result"]["structuredContent"]["status_decode"]["active"][0]["name"]);
         Assert.Single(agent.Paths);
         printer.Run("SmartCardEject");
+        printer.Run("SmartCloseDevice");
+    }
+
+    /// <summary>The agent side runs each function through the command layer and the simulated printer.</summary>
+    private static McpTestAgent PrinterAgent(AgentConnection printer) => new McpTestAgent((call, accumulator) =>
+    {
+        var r = printer.Run(call.Name, call.Arguments.ToJsonString());
+        return new TelriRio.Protocol.SdkCommandExecutionResult(r.Code, r.Data, r.Msg);
+    });
+
+    [Fact]
+    public void RfRepeatTest_WithDefaults_MovesTheCardToRfAndCompletes()
+    {
+        var printer = AgentConnection.Opened();
+        using var agent = PrinterAgent(printer);
+
+        var result = Session(agent.Port, new[] { Call(1, "smart_rf_repeat_test", "{\"repeatCount\":2,\"cardCount\":1,\"confirmed\":true}") })[0]["result"];
+
+        Assert.Equal("smart_rf_repeat_test completed.", (string)result["structuredContent"]["msg"]);
+        Assert.Contains(agent.Received, envelope => envelope["functions"]["func0"].ToJsonString() == "{\"SmartMove\":[3]}");
         printer.Run("SmartCloseDevice");
     }
 

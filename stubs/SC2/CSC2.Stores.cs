@@ -42,7 +42,7 @@ namespace SC2
             public SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT Svc = new SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT
             {
                 b_on_usb_spool = 1, b_on_net_spool = 1, b_on_net_sdk = 1, net_spool_port = 9100, net_spool_timeout = 60,
-                net_sdk_port = 7000, net_sdk_timeout = 600, v3_id = new byte[16], v3_pw = new byte[16], v3_key = new byte[16],
+                net_sdk_port = 7000, net_sdk_timeout = 30000, v3_id = new byte[16], v3_pw = new byte[16], v3_key = new byte[16],
             };
             public SmartComm2.SMART_OCP_CONFIG_VER3_ALT Ocp = new SmartComm2.SMART_OCP_CONFIG_VER3_ALT
             {

@@ -56,7 +56,7 @@ namespace SC2
         public struct EXT_FILM { public ushort model; public byte vendor, region; public int type, max, curr, maker; }
     }
 
-    public enum MOVESET : int { MOVESET_CARD_TO_RF = 1, MOVESET_CF_TO_RF = 2, MOVESET_CF_TO_IC = 3 }
+    public enum MOVESET : int { MOVESET_CARD_TO_RF = 3, MOVESET_CF_TO_RF = 6, MOVESET_CF_TO_IC = 7 }
     public enum MOVESET_SENSOR : int
     {
         MOVESET_SENSOR_BACK = 1, MOVESET_SENSOR_FRONT, MOVESET_SENSOR_FROM_BACK_TO_RF,
@@ -84,7 +84,7 @@ namespace SC2
     public enum DEVICE_CHANGE_ACTION : int { IGNORE = 0, RETURN_ERROR = 1 }
     public enum DCM_USB : int { DCM_USB_POLLING_LIST = 1 }
     public enum eDCLREPLY : uint { DCL_E_UNKNOWN = 0x80000FFF }
-    public enum DEVTYPE : int { DEVTYPE_USB = 1 }
+    public enum DEVTYPE : int { DEVTYPE_USB = 1, DEVTYPE_NET = 2 }
     public enum FAN_NUM : byte { FAN1 = 1, FAN2 = 2 }
     public enum RESULT : uint { RESULT_SUCCESS = 0 }
     public enum JobType : byte { ST_CALIBRARION = 1, ST_RUNMOTOR = 2, ST_INASHIELD_HWUNLOCK = 3 }

@@ -1,5 +1,6 @@
 // Stand-in for the printer maker's device SDK (namespace SC2) and for the printer behind it.
-// Not the maker's code: written from the callers in src/. It simulates one SMART-81 printer on USB.
+// Not the maker's code: written from the callers in src/. It simulates one SMART-81 printer, listed
+// twice: on USB and reached over the network.
 // The printer's state is shared by every CSC2 object in the process, as one device would be.
 // This file: discovery, open/close, status words, card moves, drawing and printing, info queries.
 using System;
@@ -18,6 +19,7 @@ namespace SC2
         private const uint E_NO_PRINT_DATA = 0x80000019;
 
         private const string DeviceDesc = "SMART-81";
+        private const string NetDeviceDesc = "SMART-81-NET";
         private const int DevicePid = 0x0081;
         private const string RfReaderName = "SIM Contactless Reader 0";
         private const string IcReaderName = "SIM Contact Reader 0";
@@ -46,16 +48,17 @@ namespace SC2
 
         private static uint Need() => P.Opened ? OK : E_NOT_OPENED;
 
-        private static bool IsOurs(string desc) => desc == DeviceDesc;
+        private static bool IsOurs(string desc) => desc == DeviceDesc || desc == NetDeviceDesc;
 
         // ---- discovery, open and close ----
 
         public uint GetDeviceList(ref PRINTERLIST deviceList, int connect_option)
         {
-            deviceList.n = 1;
+            deviceList.n = 2;
             deviceList.item = new[]
             {
-                new PRINTERITEM { name = DeviceDesc, id = "SIM81-0001", dev = "USB", desc = DeviceDesc, pid = DevicePid }
+                new PRINTERITEM { name = DeviceDesc, id = "SIM81-0001", dev = "USB", desc = DeviceDesc, pid = DevicePid },
+                new PRINTERITEM { name = NetDeviceDesc, id = "SIM81-0001", dev = "NET", desc = NetDeviceDesc, pid = DevicePid }
             };
             return OK;
         }
@@ -82,7 +85,7 @@ namespace SC2
         public uint GetDeviceInfo(ref PRINTERINFO devInfo, string devdesc)
         {
             if (!IsOurs(devdesc)) return E_NO_DEVICE;
-            devInfo.std.dev_type = (int)DEVTYPE.DEVTYPE_USB;
+            devInfo.std.dev_type = (int)(devdesc == NetDeviceDesc ? DEVTYPE.DEVTYPE_NET : DEVTYPE.DEVTYPE_USB);
             devInfo.std.pid = DevicePid;
             devInfo.std.usb.is_bridge = false;
             devInfo.opt.ic1 = IcReaderName;
@@ -93,7 +96,7 @@ namespace SC2
         public uint GetDeviceInfo(ref SmartComm2.SMART_PRINTER_INFO tmpPrinterInfo, string devdesc)
         {
             if (!IsOurs(devdesc)) return E_NO_DEVICE;
-            tmpPrinterInfo.std.name = DeviceDesc;
+            tmpPrinterInfo.std.name = devdesc;
             tmpPrinterInfo.std.id = "SIM81-0001";
             tmpPrinterInfo.std.pid = DevicePid;
             tmpPrinterInfo.opt.ic1 = IcReaderName;
@@ -229,15 +232,16 @@ namespace SC2
         public uint CardOutBack() => Out();
         public uint CardOutFront() => Out();
 
+        /// <summary>SmartMove positions 0-7: 2 and 7 are the contact position, 3 and 6 RF, the
+        /// others inside the printer.</summary>
         public uint Move(int setcode)
         {
-            switch ((MOVESET)setcode)
-            {
-                case MOVESET.MOVESET_CARD_TO_RF:
-                case MOVESET.MOVESET_CF_TO_RF: return MoveTo(CardPos.RF);
-                case MOVESET.MOVESET_CF_TO_IC: return MoveTo(CardPos.IC);
-                default: return Need() == OK ? E_INVALID : E_NOT_OPENED;
-            }
+            uint r = Need();
+            if (r != OK) return r;
+            if (setcode < 0 || setcode > 7) return E_INVALID;
+            if (P.Card == CardPos.None) return E_NO_CARD;
+            P.Card = setcode == 2 || setcode == 7 ? CardPos.IC : setcode == 3 || setcode == 6 ? CardPos.RF : CardPos.Inside;
+            return OK;
         }
 
         public uint MoveSensor(int sensor_type, int detection_method, int speed, int detection_count)
