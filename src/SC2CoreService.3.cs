@@ -762,7 +762,6 @@ namespace TelriRio
             }
 
             device_session.SetCardAtr(btATR);
-            func_result = Bin2Str(btATR);
 
             return iret;
         }

@@ -60,6 +60,7 @@ public abstract partial class SC2CoreService
             else
             {
                 console_msg = "failed : this is for 50 device only";
+                return (uint)ERROR_CODE.ERR_INVALID_PARAM;
             }
         }
 

@@ -343,6 +343,7 @@ namespace TelriRio
             }
             // Each module ID is written as two hex digits joined by dashes in both outputs, e.g.
             // "11-41-62".
+            func_result = "";
             for (int i = 0; i < result_data.Length; i++)
             {
                 console_msg += string.Format("{0}{1:X2}", (i == 0 ? "" : "-"), result_data[i]);
@@ -1345,8 +1346,8 @@ namespace TelriRio
             var image_path = (string)(func_args[6] ?? "data:image/bmp;base64,Qk1KAAAAAAAAAD4AAAAoAAAAAwAAAAMAAAABAAEAAAAAAAwAAADEDgAAxA4AAAAAAAAAAAAAAAAAAP///wCgAAAAAAAAAKAAAAA=");
             string base64Head = ";base64,";
 
-            // A value that is an existing file or an absolute URI is passed through as a path;
-            // anything else is treated as base64 image data.
+            // A value holding ";base64," is decoded; otherwise an existing file or an absolute URI
+            // is passed through as a path, and anything else is treated as base64 image data.
             if (!IsFilePath(image_path))
             {
                 // image_path is base64 image data
@@ -2138,7 +2139,7 @@ namespace TelriRio
                 {
                     // PC/SC general authenticate against block 2 with key type 0x60, using the key
                     // loaded in the previous step.
-                    byte[] Authentication_Key = { 0xFF, 0x86, 0x00, 0x00, 0x05, 0x01, 0x00, 0x02, (byte)0x60, 0x00 };
+                    byte[] Authentication_Key = { 0xFF, 0x86, 0x00, 0x00, 0x05, 0x01, 0x00, 0x02, (byte)0x60, 0x02 };
                     byte[] test_receive = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Auth\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(Authentication_Key));
@@ -2430,7 +2431,10 @@ namespace TelriRio
             if (string.IsNullOrWhiteSpace(input))
                 return false;
 
-            // An absolute URI counts as a path here even when no such file exists.
+            // A value holding ";base64," is image data. Any other absolute URI counts as a path
+            // here even when no such file exists.
+            if (input.Contains(";base64,"))
+                return false;
             return File.Exists(input) || Uri.IsWellFormedUriString(input, UriKind.Absolute);
         }
 
