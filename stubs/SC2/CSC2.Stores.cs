@@ -270,47 +270,18 @@ namespace SC2
             };
         }
 
-        public uint NetSetSysConfig(string id, string password, SmartComm2.SMART_SYSTEM_CONFIG_VER2_ALT sysConfig)
+        private static uint Set<T>(uint auth, ref T stored, T config)
         {
-            uint r = Auth(id, password);
-            if (r == OK) lock (S) S.Sys = sysConfig;
-            return r;
+            if (auth == OK) lock (S) stored = config;
+            return auth;
         }
 
-        public uint NetSetSvcConfig(string id, string password, SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT svcConfig)
-        {
-            uint r = Auth(id, password);
-            if (r == OK) lock (S) S.Svc = svcConfig;
-            return r;
-        }
-
-        public uint NetSetOcpConfig(string id, string password, SmartComm2.SMART_OCP_CONFIG_VER3_ALT ocpConfig)
-        {
-            uint r = Auth(id, password);
-            if (r == OK) lock (S) S.Ocp = ocpConfig;
-            return r;
-        }
-
-        public uint NetSetSotiConfig(string id, string password, SmartComm2.SMART_SOTI_CONFIG_VER1 sotiConfig)
-        {
-            uint r = Auth(id, password);
-            if (r == OK) lock (S) S.Soti = sotiConfig;
-            return r;
-        }
-
-        public uint NetSetCloudConfig(SmartComm2.SMART_CLOUD_CONFIG cloudConfig)
-        {
-            uint r = Connected();
-            if (r == OK) lock (S) S.Cloud = cloudConfig;
-            return r;
-        }
-
-        public uint NetSetCertConfig(SmartComm2.SMART_CERTIFICATE_CONFIG cert_config)
-        {
-            uint r = Connected();
-            if (r == OK) lock (S) S.Cert = cert_config;
-            return r;
-        }
+        public uint NetSetSysConfig(string id, string password, SmartComm2.SMART_SYSTEM_CONFIG_VER2_ALT sysConfig) => Set(Auth(id, password), ref S.Sys, sysConfig);
+        public uint NetSetSvcConfig(string id, string password, SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT svcConfig) => Set(Auth(id, password), ref S.Svc, svcConfig);
+        public uint NetSetOcpConfig(string id, string password, SmartComm2.SMART_OCP_CONFIG_VER3_ALT ocpConfig) => Set(Auth(id, password), ref S.Ocp, ocpConfig);
+        public uint NetSetSotiConfig(string id, string password, SmartComm2.SMART_SOTI_CONFIG_VER1 sotiConfig) => Set(Auth(id, password), ref S.Soti, sotiConfig);
+        public uint NetSetCloudConfig(SmartComm2.SMART_CLOUD_CONFIG cloudConfig) => Set(Connected(), ref S.Cloud, cloudConfig);
+        public uint NetSetCertConfig(SmartComm2.SMART_CERTIFICATE_CONFIG cert_config) => Set(Connected(), ref S.Cert, cert_config);
 
         public uint NetGetEthernet(ref string currentIp)
         {
