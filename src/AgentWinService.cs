@@ -581,7 +581,13 @@ namespace TelriRio
                 // Wait until operation is completed
                 WaitForDeviceReady(DeviceCtx.DeviceGroup, 100);
 
-                // エラー確認
+                // 校正後のステータスでエラーを確認する
+                // Check the errors in the status read after calibration.
+                ret = smart.GetX2Status(ref buf);
+                if (ret != Lib.DLS_SUCCESS) {
+                    console_msg = "failed : get status failed";
+                    return ret;
+                }
                 switch (DeviceCtx.DeviceGroup) {
                     case CSC2.SMART_DEVGROUP.GROUP_SMART30:
                     case CSC2.SMART_DEVGROUP.GROUP_SMART50:
@@ -881,6 +887,7 @@ namespace TelriRio
             ret = smart.Print();
             if (ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Print failed";
+                smart.SetConfig(INTRUDE_MODE_CONFIG_ITEM_INDEX, current_config_value);
                 return ret;
             }
 

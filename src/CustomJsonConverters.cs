@@ -478,7 +478,8 @@ namespace TelriRio
 
         /// <summary>
         /// Turns a fixed-size, NUL-padded buffer into a JSON string. Invalid UTF-8 makes the whole
-        /// field empty. Otherwise trailing NULs are trimmed and only printable ASCII is kept. For
+        /// field empty. Otherwise trailing NULs are trimmed and only printable ASCII and line breaks
+        /// (so PEM text keeps its lines) are kept. For
         /// example "AB\0\0" becomes "AB", and "A\0B" becomes "AB" because an interior NUL is
         /// filtered rather than trimmed. The encoding argument is not used.
         /// </summary>
@@ -498,7 +499,7 @@ namespace TelriRio
                 // data array also throws here and ends up as "".
                 rawStr = rawStr.TrimEnd('\0');
 
-                // 2. Filtering: only retain ASCII printable characters (32 ~ 126)
+                // 2. Filtering: only retain ASCII printable characters (32 ~ 126) and line breaks
                 var sb = new StringBuilder(rawStr.Length);
                 foreach (char c in rawStr)
                 {
@@ -518,7 +519,7 @@ namespace TelriRio
 
         private static bool IsPrintable(char c)
         {
-            return (c >= 32 && c <= 126);
+            return (c >= 32 && c <= 126) || c == '\r' || c == '\n';
         }
 
         // Core sizing logic: ensure file is processed and padded to fixedSize (e.g. 16384) bytes

@@ -796,7 +796,9 @@ namespace TelriRio
 
                 try
                 {
-                    Image.FromStream(new MemoryStream(Convert.FromBase64String(base64))).Save(tmpPath, ImageFormat.Bmp);
+                    using (var stream = new MemoryStream(Convert.FromBase64String(base64)))
+                    using (var bitmap = Image.FromStream(stream))
+                        bitmap.Save(tmpPath, ImageFormat.Bmp);
 
                     image = tmpPath;
                 }
@@ -898,7 +900,9 @@ namespace TelriRio
 
                 try
                 {
-                    Image.FromStream(new MemoryStream(Convert.FromBase64String(base64))).Save(tmpPath, ImageFormat.Bmp);
+                    using (var stream = new MemoryStream(Convert.FromBase64String(base64)))
+                    using (var bitmap = Image.FromStream(stream))
+                        bitmap.Save(tmpPath, ImageFormat.Bmp);
 
                     image = tmpPath;
                 }

@@ -805,7 +805,7 @@ public abstract partial class SC2CoreService
 
         func_result = JsonSerializer.Serialize(joFunc_Result);
 
-        console_msg = "[" + JoinJsonValues(joFunc_Result, ", ") + " ]";
+        console_msg += "[" + JoinJsonValues(joFunc_Result, ", ") + " ]";
 
         return res;
     }
@@ -854,7 +854,7 @@ public abstract partial class SC2CoreService
 
         func_result = JsonSerializer.Serialize(joFunc_Result);
 
-        console_msg = "[" + JoinJsonValues(joFunc_Result, ", ") + " ]";
+        console_msg += "[" + JoinJsonValues(joFunc_Result, ", ") + " ]";
 
         return res;
     }

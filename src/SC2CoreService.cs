@@ -789,10 +789,13 @@ public abstract partial class SC2CoreService
 
         /* No details parameter */
         SC2.CSC2.PRINTERINFO constInfo = new SC2.CSC2.PRINTERINFO();
-        // The result of GetDeviceInfo is not checked and resp is never changed here, so this
-        // method always returns ERR_OK. The description, pid and device group are still written
-        // into the context.
-        smart.GetDeviceInfo(ref constInfo, DeviceCtx.DeviceDescription);
+        // A failed query stores nothing in the context.
+        resp = smart.GetDeviceInfo(ref constInfo, DeviceCtx.DeviceDescription);
+        if (resp != (uint)SC2.CSC2.SMART_ERROR.ERR_OK)
+        {
+            console_msg = "failed";
+            return resp;
+        }
         int pid_val = constInfo.std.pid;
         DeviceCtx.Pid = pid_val;
         DeviceCtx.DeviceGroup = smart.GetDeviceGroup(pid_val);

@@ -34,10 +34,10 @@ namespace TelriRio.SMART.DevCode
             SX2PS_S1_MASK = SX2PS_S1_COVEROPENED | SX2PS_S1_PRINTDATAREADY | SX2PS_S1_PRINTDATATOR5,
             /// <summary>
             /// The hex literal covers the M1 motion bits from CARDIN (0x10000) upward plus the
-            /// RECVPRINTDATA, ISSUING and PRINTING1PAGE bits. INIT (0x1) is ORed in separately,
+            /// RECVPRINTDATA, ISSUING, PRINTING and PRINTING1PAGE bits. INIT (0x1) is ORed in separately,
             /// while INIT0 to INIT3 stay outside the mask.
             /// </summary>
-            SX2PS_M1_MASK = 0x260001F390000 | SX2PS_M1_INIT,
+            SX2PS_M1_MASK = 0x2700001F390000 | SX2PS_M1_INIT,
 
             // ----- Master2 -----
             SX2PS_S2_FLAG0FORJOB = 0x1,
