@@ -109,14 +109,15 @@ public class McpServerTests
         string image = "data:image/png;base64," + new string('A', 70000);
         using var agent = new McpTestAgent((call, accumulator) =>
         {
-            accumulator.AddReceivedData((string)call.Arguments[7]);
+            accumulator.AddReceivedData((string)call.Arguments[8]);
             return Ok(accumulator.IsTransferState(TransferState.END) ? "drawn " + accumulator.GetReceivedDataLength() : "stored");
         });
 
         var result = Session(agent.Port, new[] { Call(7, "smart_draw_image", "{\"imageData\":\"" + image + "\"}") })[0]["result"];
 
         Assert.Equal(new[] { "7 3 1", "7 3 2", "7 3 3" }, agent.Received.Select(envelope => envelope["id"] + " " + envelope["total"] + " " + envelope["index"]));
-        Assert.All(agent.Received, envelope => Assert.NotNull(envelope["functions"]["func0"]["SmartDrawImageCompat"]));
+        // The plain form goes out in the DrawImage2 layout with its default scale and align.
+        Assert.All(agent.Received, envelope => Assert.StartsWith("[0,1,100,200,300,400,0,17,", envelope["functions"]["func0"]["SmartDrawImageCompat"].ToJsonString()));
         Assert.Equal("drawn " + image.Length, (string)result["structuredContent"]["functions"][0]["data"]);
     }
 

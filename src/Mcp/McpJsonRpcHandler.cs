@@ -49,9 +49,9 @@ namespace TelriRio.Mcp
             // A missing method becomes an empty string, so it falls through every branch and ends
             // as "Unsupported MCP method: " with nothing after it.
             string method = request["method"] == null ? string.Empty : request["method"].ToString();
-            // This is a notification, so no response is written; callers must treat a null return
-            // as "send nothing".
-            if (string.Equals(method, "notifications/initialized", StringComparison.Ordinal))
+            // Notifications (initialized, cancelled and the rest) get no response; callers must
+            // treat a null return as "send nothing".
+            if (method.StartsWith("notifications/", StringComparison.Ordinal))
             {
                 return null;
             }

@@ -453,9 +453,10 @@ namespace TelriRio.Mcp
             }
 
             const string compatibilityFunctionName = "SmartDrawImageCompat";
-            // The compat function always takes the eight-argument DrawImage2 layout. When the
-            // caller used the six-argument form, the first six values are copied and the default
-            // scale ("best" -> 0) is put at index 6. In that case the image sits at index 7.
+            // The compat function always takes the nine-argument DrawImage2 layout. When the
+            // caller used the plain form, the first six values are copied and the default scale
+            // ("best" -> 0) and align ("middleCenter" -> 17) are put at indexes 6 and 7. In that
+            // case the image sits at index 8 too.
             JsonArray compatibilityArguments = usesDrawImage2Arguments
                 ? arguments
                 : new JsonArray
@@ -467,12 +468,13 @@ namespace TelriRio.Mcp
                     arguments[4] == null ? null : JsonNode.Parse(arguments[4].ToJsonString()),
                     arguments[5] == null ? null : JsonNode.Parse(arguments[5].ToJsonString()),
                     ReadScale(new JsonObject()),
+                    ReadAlign(new JsonObject()),
                     imageData
                 };
 
             // For DrawImage2 requests the image already sits at index 8. The plain layout is
-            // widened above so that its image moves to index 7.
-            int compatibilityImageArgumentIndex = usesDrawImage2Arguments ? imageArgumentIndex : 7;
+            // widened above so that its image moves to index 8.
+            int compatibilityImageArgumentIndex = usesDrawImage2Arguments ? imageArgumentIndex : 8;
 
             // The chunk count rounds up. For example, a 70,000-character image gives (70000 +
             // 32767) / 32768 = 3 chunks of 32768, 32768 and 4464 characters. All chunks share the
