@@ -14,6 +14,9 @@ public class ProtocolTests
             + "\"func1\":{\"SmartB\":[]},\"func0\":{\"SmartA\":[1]},\"func2\":{\"SmartC\":[]}}}";
         var request = SdkRequestEnvelope.Parse(json);
         var seen = new List<string>();
+        // The progress seed is written with a dot whatever the culture.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 
         var result = new SdkWebSocketRequestHandler().Handle(request, null, (call, previous) =>
         {
@@ -23,6 +26,7 @@ public class ProtocolTests
                 : new SdkCommandExecutionResult(0, "A-out", "ok");
         });
 
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         Assert.Equal(new[] { "SmartA<0.25", "SmartB<A-out" }, seen);
         Assert.Equal(SdkTransferStage.InProgress, result.TransferStage);
         var response = JsonNode.Parse(result.ResponseJson);

@@ -52,10 +52,10 @@ namespace TelriRio.Protocol
                 throw new ArgumentNullException("execute");
 
             // With no seed value, the first function receives the chunk progress, e.g. Index 1 of
-            // Total 4 gives "0.25". A Total of zero yields "NaN" or "Infinity" rather than
+            // Total 4 gives "0.25" in any culture. A Total of zero yields "NaN" or "Infinity" rather than
             // throwing, because this is float division.
             string functionResult = initialFunctionResult
-                ?? ((float)request.Index / request.Total).ToString();
+                ?? ((float)request.Index / request.Total).ToString(System.Globalization.CultureInfo.InvariantCulture);
             string consoleMessage = string.Empty;
 
             SdkResponseEnvelope response = new SdkResponseEnvelope(
