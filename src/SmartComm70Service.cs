@@ -1365,10 +1365,12 @@ namespace TelriRio
 
                 try
                 {
-                    var stream = new MemoryStream(Convert.FromBase64String(base64));
-                    var image = System.Drawing.Image.FromStream(stream);
-                    // Any decodable image format is re-saved as BMP before drawing.
-                    image.Save(path, ImageFormat.Bmp);
+                    using (var stream = new MemoryStream(Convert.FromBase64String(base64)))
+                    using (var image = System.Drawing.Image.FromStream(stream))
+                    {
+                        // Any decodable image format is re-saved as BMP before drawing.
+                        image.Save(path, ImageFormat.Bmp);
+                    }
                     image_path = path;
                 }
                 catch (System.Exception)
