@@ -180,7 +180,7 @@ namespace TelriRio
                     // written only after the client has been told about the last one.
                     // ctx?.Messenger passes null when ctx is null, but ctx has already been used
                     // above.
-                    SendMessageAsync("UpdateFirmware", percent.ToString(), ctx?.Messenger).Wait();
+                    SendMessageAsync("UpdateFirmware", percent.ToString(System.Globalization.CultureInfo.InvariantCulture), ctx?.Messenger).Wait();
                 }
             }
             else if (IsConnectType(ConnectOption.NET))
