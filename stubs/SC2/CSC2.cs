@@ -138,7 +138,7 @@ namespace SC2
 
         // ---- status words ----
         // Busy bits stay clear. A card in the printer sets the card-present bit of each group's
-        // word (the bits SC2CoreService.5.cs IsDetectCard tests); on 81, bit 32 means "card at RF".
+        // word (the bits SC2CoreService.Helpers.cs IsDetectCard tests); on 81, bit 32 means "card at RF".
 
         private static SMSTATX2 Status()
         {

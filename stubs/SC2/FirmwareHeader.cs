@@ -1,5 +1,5 @@
 // Stand-in for the printer maker's device SDK (namespace SC2.SmartPrinterLib) and for the printer
-// behind it. Not the maker's code: written from the callers in src/ (SC2CoreService.3.cs
+// behind it. Not the maker's code: written from the callers in src/ (SC2CoreService.CardsChipsStatus.cs
 // UpdateFirmware). The layouts below are this stand-in's own: little-endian words after a 4-byte tag.
 using System;
 using System.Text;

@@ -1,6 +1,0 @@
-namespace TelriRio
-{
-    public abstract partial class SC2CoreService
-    {
-    }
-}
