@@ -145,7 +145,7 @@ namespace TelriRio
                 default:
                     // This return leaves the accumulator as it is, unlike the other failure paths
                     // in this method, which reset it.
-                    console_msg = $"Not Supported Device";
+                    console_msg = "Not Supported Device";
                     return (uint)ERROR_CODE.ERR_INVALID_PARAM;
             }
 
@@ -273,20 +273,20 @@ namespace TelriRio
             DeviceCtx.DeviceGroup = smart.GetDeviceGroup(DeviceCtx.Pid);
 
             // ConnectType 추론: dev_type(1=USB), is_bridge(USBNET), 그 외 NET
-            ConnectOption connectProcessType = ConnectOption.NONE;
-            if (pinfo.std.dev_type == 1)
+            ConnectOption opt = ConnectOption.NONE;
+            if (pinfo.std.dev_type == (int)CSC2.SMART_INTERFACE.INTERFACE_USB)
             {
                 if (pinfo.std.usb.is_bridge == true)
-                    connectProcessType = ConnectOption.USBNET;
+                    opt = ConnectOption.USBNET;
                 else
-                    connectProcessType = ConnectOption.USB;
+                    opt = ConnectOption.USB;
             }
             else
             {
-                connectProcessType = ConnectOption.NET;
+                opt = ConnectOption.NET;
             }
 
-            DeviceCtx.ConnectionType = connectProcessType;
+            DeviceCtx.ConnectionType = opt;
             SetDeviceState(DeviceState.Opened);
             // When the description that was opened differs from the requested target, " DEVICE
             // CHANGED! " is added to the message.
@@ -422,7 +422,7 @@ namespace TelriRio
             {
                 if (setcode == (int)MOVESET.MOVESET_CF_TO_RF || setcode == (int)MOVESET.MOVESET_CF_TO_IC)
                 {
-                    console_msg = $"failed : flipper is not installed";
+                    console_msg = "failed : flipper is not installed";
                     return (uint)ERROR_CODE.ERR_INVALID_COMMAND;
                 }
             }
@@ -479,7 +479,7 @@ namespace TelriRio
                     iret = smart.IsFlippable(ref isFlippable);
                     if (!isFlippable)
                     {
-                        console_msg = $"failed : no flipper is installed";
+                        console_msg = "failed : no flipper is installed";
                         return (uint)ERROR_CODE.ERR_INVALID_COMMAND;
                     }
                     setcode = (int)SC2.MOVESET_SENSOR.MOVESET_SENSOR_FROM_BACK_TO_RF;
@@ -488,7 +488,7 @@ namespace TelriRio
                     iret = smart.IsFlippable(ref isFlippable);
                     if (!isFlippable)
                     {
-                        console_msg = $"failed : no flipper is installed";
+                        console_msg = "failed : no flipper is installed";
                         return (uint)ERROR_CODE.ERR_INVALID_COMMAND;
                     }
                     setcode = (int)SC2.MOVESET_SENSOR.MOVESET_SENSOR_FROM_BACK_TO_IC;
@@ -497,7 +497,7 @@ namespace TelriRio
                     iret = smart.IsFlippable(ref isFlippable);
                     if (!isFlippable)
                     {
-                        console_msg = $"failed : no flipper is installed";
+                        console_msg = "failed : no flipper is installed";
                         return (uint)ERROR_CODE.ERR_INVALID_COMMAND;
                     }
                     setcode = (int)SC2.MOVESET_SENSOR.MOVESET_SENSOR_RF_TO_RF;
@@ -506,7 +506,7 @@ namespace TelriRio
                         iret = smart.IsFlippable(ref isFlippable);
                         if (!isFlippable)
                         {
-                            console_msg = $"failed : no flipper is installed";
+                            console_msg = "failed : no flipper is installed";
                             return (uint)ERROR_CODE.ERR_INVALID_COMMAND;
                         }
                     setcode = (int)SC2.MOVESET_SENSOR.MOVESET_SENSOR_RF_TO_IC;
@@ -604,10 +604,10 @@ namespace TelriRio
                         return iret;
                     }
 
-                    string lit = retName.ToLower();
+                    string retNameLower = retName.ToLower();
                     // The names are compared without regard to case. The first match fixes the
                     // PC/SC index used for the connect.
-                    if (lit.Equals(rdrName))
+                    if (retNameLower.Equals(rdrName))
                     {
                         index = i;
                         break;
@@ -831,7 +831,7 @@ namespace TelriRio
             }
 
             if (iret == (uint)ERROR_CODE.SUCCESS)
-                console_msg += $"OK\n";
+                console_msg += "OK\n";
             else
                 console_msg += $"Failed 0x{iret:X8}\n";
 
@@ -1109,7 +1109,6 @@ namespace TelriRio
                 return iret;
             }
 
-            string jsonString = "";
             JsonObject responseBody = new JsonObject();
 
             switch (DeviceCtx.DeviceGroup)
@@ -1120,9 +1119,7 @@ namespace TelriRio
                     // structure.
                     responseBody["ms"] = string.Format("{0:X16}", statX2.s81.ms);
                     responseBody["ef"] = string.Format("{0:X16}", statX2.s81.ef);
-                    jsonString = JsonSerializer.Serialize(responseBody);
-
-                    func_result = jsonString;
+                    func_result = JsonSerializer.Serialize(responseBody);
                     console_msg = JoinJsonValues(responseBody, ", ");
 
                     break;
@@ -1133,9 +1130,7 @@ namespace TelriRio
                     responseBody["ms2"] = string.Format("{0:X16}", statX2.s52.ms2);
                     responseBody["ef1"] = string.Format("{0:X16}", statX2.s52.ef1);
                     responseBody["ef2"] = string.Format("{0:X16}", statX2.s52.ef2);
-                    jsonString = JsonSerializer.Serialize(responseBody);
-
-                    func_result = jsonString;
+                    func_result = JsonSerializer.Serialize(responseBody);
                     console_msg = JoinJsonValues(responseBody, ", ");
 
                     break;

@@ -36,7 +36,7 @@ public abstract partial class SC2CoreService
         if (func_args_count < 1)
         {
             console_msg = "failed : devmode is required";
-            return 0x80000004;
+            return (uint)ERROR_CODE.ERR_INVALID_PARAM;
         }
         var joDevMode = new JsonObject();
         if (func_args_count > 0 && func_args[0] != null) { joDevMode = (JsonObject)func_args[0]!; }
@@ -87,11 +87,11 @@ public abstract partial class SC2CoreService
 
         console_msg += string.Format("        APDU : {0} ... ", Bin2Str(btCmdArray));
 
-        (int usedDev, res) = ExecuteWithDevFallback(SlotNo, x =>
+        (_, res) = ExecuteWithDevFallback(SlotNo, x =>
             smart.ICTransmit(x, btCmdArray, btCmdArray.Length, ref btRecvDataArray, ref iRecvLen));
         if (res == 0)
         {
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -134,8 +134,8 @@ public abstract partial class SC2CoreService
 
         if (DeviceCtx.DeviceGroup == CSC2.SMART_DEVGROUP.GROUP_SMART81 || DeviceCtx.DeviceGroup == CSC2.SMART_DEVGROUP.GROUP_SMART81PLUS)
         {
-            ulong[] lint_kstatus = (ulong[])GetStatus();
-            if ((lint_kstatus[0] & 0x00000001_00000000) == 0)
+            ulong[] status81 = (ulong[])GetStatus();
+            if ((status81[0] & 0x00000001_00000000) == 0)
             {
                 return 0x8000004B;
             }
@@ -160,7 +160,7 @@ public abstract partial class SC2CoreService
             byte bySlotNo = (btCmdArray[0] == 0xFF && btCmdArray[1] == 0xB0)
                 ? (byte)0x02 : (byte)0x00;
 
-            (int usedDev, res) = ExecuteWithDevFallback(SlotNo,
+            (_, res) = ExecuteWithDevFallback(SlotNo,
                 x => RFKeyAuthProcess(x, bySlotNo, btCmdArray[3]));
             if (res != 0)
             {
@@ -171,11 +171,11 @@ public abstract partial class SC2CoreService
 
         console_msg += string.Format("        APDU : {0} ... ", Bin2Str(btCmdArray));
 
-        (int used, res) = ExecuteWithDevFallback(SlotNo,
+        (_, res) = ExecuteWithDevFallback(SlotNo,
             x => smart.RFTransmit(x, btCmdArray, ref btRecvDataArray));
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -236,7 +236,7 @@ public abstract partial class SC2CoreService
         res = smart.CmdRecv(btCmdArray, iCmdLen, ref btRcvData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -256,13 +256,12 @@ public abstract partial class SC2CoreService
     public uint GetUserIssueCount(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
         byte[] bData = new byte[1024];
 
         res = smart.GetUserIssueCount(ref bData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -295,7 +294,7 @@ public abstract partial class SC2CoreService
         if (res == 0)
         {
             byte[] pData_after = new byte[pData.Length];
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
             res = smart.GetUserIssueCount(ref pData_after);
             if (res != 0)
             {
@@ -305,10 +304,10 @@ public abstract partial class SC2CoreService
 
             if (!pData.SequenceEqual(pData_after))
             {
-                console_msg += string.Format("failed : SetUserIssueCount is not applied\n");
-                return 0x8000020F;
+                console_msg += "failed : SetUserIssueCount is not applied\n";
+                return AdditionalError.SM_F_FAILEDTOSET;
             }
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -322,13 +321,12 @@ public abstract partial class SC2CoreService
     public uint GetDevParam(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
         byte[] bData = new byte[1024];
 
         res = smart.GetDevParam(ref bData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -370,10 +368,10 @@ public abstract partial class SC2CoreService
 
             if (!pData.SequenceEqual(pData_after))
             {
-                console_msg += string.Format("failed : SetDevParam is not applied\n");
-                return 0x8000020F;
+                console_msg += "failed : SetDevParam is not applied\n";
+                return AdditionalError.SM_F_FAILEDTOSET;
             }
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -387,13 +385,12 @@ public abstract partial class SC2CoreService
     public uint GetDevExParam(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
         byte[] bData = new byte[1024];
 
         res = smart.GetDevExParam(ref bData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -435,10 +432,10 @@ public abstract partial class SC2CoreService
 
             if (!pData.SequenceEqual(pData_after))
             {
-                console_msg += string.Format("failed : SetDevExParam is not applied\n");
-                return 0x8000020F;
+                console_msg += "failed : SetDevExParam is not applied\n";
+                return AdditionalError.SM_F_FAILEDTOSET;
             }
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -466,7 +463,7 @@ public abstract partial class SC2CoreService
         res = smart.GetDevParam2(iDataType, strData, iStartPos, ref pData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -503,7 +500,7 @@ public abstract partial class SC2CoreService
         if (res == 0)
         {
             byte[] pData_after = new byte[pData.Length];
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
             res = smart.GetDevParam2(iDataType, strData, iStartPos, ref pData_after);
             if (res != 0)
             {
@@ -513,10 +510,10 @@ public abstract partial class SC2CoreService
 
             if (!pData.SequenceEqual(pData_after))
             {
-                console_msg += string.Format("failed : SetDevParam2 is not applied\n");
-                return 0x8000020F;
+                console_msg += "failed : SetDevParam2 is not applied\n";
+                return AdditionalError.SM_F_FAILEDTOSET;
             }
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -553,7 +550,7 @@ public abstract partial class SC2CoreService
         res = smart.GetDevParamSec(iDataType, sKey, iStartPos, ref pData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -573,13 +570,12 @@ public abstract partial class SC2CoreService
     public uint GetFactIssueCount(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
         byte[] bData = new byte[1024];
 
         res = smart.GetFactIssueCount(ref bData);
         if (res == 0)
         {
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -612,7 +608,7 @@ public abstract partial class SC2CoreService
         if (res == 0)
         {
             byte[] pData_after = new byte[pData.Length];
-            console_msg += string.Format($"OK\n");
+            console_msg += "OK\n";
             res = smart.GetFactIssueCount(ref pData_after);
             if (res != 0)
             {
@@ -622,10 +618,10 @@ public abstract partial class SC2CoreService
 
             if (!pData.SequenceEqual(pData_after))
             {
-                console_msg += string.Format("failed : SetFactIssueCount is not applied\n");
-                return 0x8000020F;
+                console_msg += "failed : SetFactIssueCount is not applied\n";
+                return AdditionalError.SM_F_FAILEDTOSET;
             }
-            console_msg += string.Format("OK\n");
+            console_msg += "OK\n";
         }
         else
         {
@@ -639,7 +635,6 @@ public abstract partial class SC2CoreService
     public uint Rotate(JsonArray func_args, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
 
         res = smart.Flip();
         if (res != 0)
@@ -671,7 +666,6 @@ public abstract partial class SC2CoreService
     public uint ClearStatus(JsonArray func_args, ref string console_msg)
     {
         uint res = 0;
-        int func_args_count = func_args.Count;
 
         res = smart.ClearStatus();
         if (res != 0)

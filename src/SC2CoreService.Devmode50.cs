@@ -1,11 +1,4 @@
-using SC2;
 using static SC2.SmartComm2;
-using System.Data.SqlTypes;
-using System.Net.NetworkInformation;
-using System.Numerics;
-using TelriRio;
-using System.Windows.Threading;
-using System.Windows.Input;
 using System.Text.Json.Nodes;
 
 namespace TelriRio

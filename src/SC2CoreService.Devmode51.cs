@@ -1,13 +1,6 @@
-using System.Reflection.Emit;
-using System.Runtime.InteropServices.Marshalling;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.Json.Serialization;
-using System.Text.Json.Serialization.Metadata;
-using System.Transactions;
 using static SC2.SmartComm2;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 
 namespace TelriRio
 {

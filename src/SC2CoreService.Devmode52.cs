@@ -1,11 +1,5 @@
 using SC2;
-using System.Collections.Concurrent;
-using System.Net.WebSockets;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.Unicode;
-using static TelriRio.SC2CoreService;
 
 namespace TelriRio {
     public abstract partial class SC2CoreService {

@@ -43,13 +43,13 @@ public abstract partial class SC2CoreService
                 if ((atr[1] & 0xF0) == 0x80)
                 {
                     nAtrLen = (byte)(atr[1] & 0x0F);
-                    if (nAtrLen >= 2 && atr[2] == 0x80 && atr[3] == (byte)0x01)
+                    if (nAtrLen >= 2 && atr[2] == 0x80 && atr[3] == 0x01)
                     {
-                        if (nAtrLen >= 4 && atr[4] == 0x80 && atr[5] == (byte)0x4F)
+                        if (nAtrLen >= 4 && atr[4] == 0x80 && atr[5] == 0x4F)
                         {
                             // This requires the fixed byte run A0 00 00 03 06 at atr[7..11] before
                             // atr[12] and the two bytes after it are trusted.
-                            if (nAtrLen >= 12 && atr[7] == (byte)0xA0 && atr[8] == (byte)0x00 && atr[9] == (byte)0x00 && atr[10] == (byte)0x03 && atr[11] == (byte)0x06)
+                            if (nAtrLen >= 12 && atr[7] == 0xA0 && atr[8] == 0x00 && atr[9] == 0x00 && atr[10] == 0x03 && atr[11] == 0x06)
                             {
                                 // A match on atr[12] wins first. Values 0x00 and any unlisted
                                 // value fall through to the two-byte check below.
@@ -295,7 +295,7 @@ public abstract partial class SC2CoreService
         ConnectOption connectOption = ConnectOption.NONE;
         // Only dev_type 1 counts as USB, and is_bridge makes it USBNET. Every other dev_type is
         // treated as NET.
-        if (devInfo.std.dev_type == 1)
+        if (devInfo.std.dev_type == (int)SC2.CSC2.SMART_INTERFACE.INTERFACE_USB)
         {
             if (devInfo.std.usb.is_bridge)
             {
@@ -385,23 +385,23 @@ public abstract partial class SC2CoreService
     /// afterwards. A failed close is reported in the second tuple slot and a failed reconnect in
     /// the first. func always runs, even if the close failed.
     /// </summary>
-    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection(
+    protected (uint retConnect, uint retDisconnect, uint value) ExecuteWithNetConnection(
         Func<uint> func)
     {
-        var connected = IsNetServerDisconnected();
+        var disconnected = IsNetServerDisconnected();
         uint retConnect = 0;
         uint retDisconnect = 0;
         uint netret = 0;
 
 
-        if(!connected)
+        if(!disconnected)
             netret = CloseNetServer();
 
         if (netret != 0) retDisconnect = netret;
 
         var value = func();
 
-        if(!connected)
+        if(!disconnected)
             netret = ConnectNetServer();
 
         if (netret != 0) retConnect = netret;
@@ -413,7 +413,7 @@ public abstract partial class SC2CoreService
     /// Opens a session only if none is connected and closes it again after func, so a session that
     /// was already open stays open.
     /// </summary>
-    protected (uint retPreconnect, uint retPostDisconnect, uint value) ExecuteWithNetConnection2(
+    protected (uint retConnect, uint retDisconnect, uint value) ExecuteWithNetConnection2(
         Func<uint> func)
     {
         var connected = IsNetServerConnected();
@@ -537,7 +537,7 @@ public abstract partial class SC2CoreService
         else
         {
             ret = smart.ICInit();
-            if (ret != 0) return 0x80000045u;
+            if (ret != 0) return (uint)SC2.ERROR_CODE.ERR_IC;
 
             int readercount = 0;
             ret = smart.ICGetReaderCount(ref readercount);

@@ -73,7 +73,7 @@ namespace TelriRio
             {
                 // On the 52 group this code is taken as a timeout and turned into success, and the
                 // verify read-back below is skipped.
-                if (DeviceCtx.DeviceGroup == SMART_DEVGROUP.GROUP_SMART52 && result == 0x8000000D)
+                if (DeviceCtx.DeviceGroup == SMART_DEVGROUP.GROUP_SMART52 && result == ErrorCode.SM_F_WAITTIMEOUT)
                 {
                     console_msg = "Timeout occured";
                     return RC.SUCCESS;
@@ -236,7 +236,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
             // A session without stored credentials falls back to admin/admin.
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
@@ -275,7 +274,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
 
@@ -311,7 +309,6 @@ namespace TelriRio
 
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             // Service, OCP, SOTI, cloud and user-list calls are refused on USB and USBNET links.
             // Get returns 0x80000307, set returns 0x80000308, and the user list returns
@@ -319,7 +316,7 @@ namespace TelriRio
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
-                return 0x80000307;
+                return AdditionalError.SM_F_NETGETSVCCFGERROR;
             }
 
             string id = device_session.NetId ?? "admin";
@@ -355,12 +352,11 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
-                return 0x80000308;
+                return AdditionalError.SM_F_NETSETSVCCFGERROR;
             }
 
             string id = device_session.NetId ?? "admin";
@@ -396,7 +392,6 @@ namespace TelriRio
 
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
@@ -438,7 +433,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
@@ -478,7 +472,6 @@ namespace TelriRio
 
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
@@ -520,7 +513,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
 
@@ -552,7 +544,6 @@ namespace TelriRio
 
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
@@ -587,7 +578,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
            
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
@@ -618,7 +608,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
             
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
@@ -626,7 +615,7 @@ namespace TelriRio
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET))
             {
                 console_msg = "not allowed for usb connection";
-                return 0x80000309;
+                return AdditionalError.SM_F_NETLISTUSERERROR;
             }
 
             if (IsNetServerDisconnected() == false)
@@ -734,7 +723,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
 
             string id = device_session.NetId ?? "admin";
             string password = device_session.NetPassword ?? "admin";
@@ -759,9 +747,7 @@ namespace TelriRio
                     ["fs"] = "fs"
                 };
 
-                string result_test = JsonSerializer.Serialize(test);
-
-                func_result = result_test;
+                func_result = JsonSerializer.Serialize(test);
                 console_msg = "[ " + JoinJsonValues(test, ", ") + " ]";
                 return result;
             }
@@ -782,9 +768,7 @@ namespace TelriRio
                 ["fs"] = patch_word
             };
 
-            string version_arr = JsonSerializer.Serialize(version);
-
-            func_result = version_arr;
+            func_result = JsonSerializer.Serialize(version);
             console_msg = "[ " + JoinJsonValues(version, ", ") + " ]";
             return result;
         }
@@ -868,7 +852,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
 
             result = CloseNetServer();
             if (result != RC.SUCCESS)
@@ -884,7 +867,6 @@ namespace TelriRio
         {
             uint result = RC.SUCCESS;
 
-            var func_arg_count = func_args.Count;
             string currentIp = "";
 
 
@@ -1000,14 +982,14 @@ namespace TelriRio
                 id_nw = (String)func_args[0];
             }
             int count = 2;
-            int many_delay_msec = 100;
+            int retry_delay_msec = 100;
 
             for (int i = 0; i < count; i++)
             {
                 result = smart.LockPrinter2(id_nw);
                 if (result == RC.SUCCESS)
                     return result;
-                System.Threading.Thread.Sleep(many_delay_msec);
+                System.Threading.Thread.Sleep(retry_delay_msec);
             }
 
             if (result != RC.SUCCESS)
@@ -1033,14 +1015,14 @@ namespace TelriRio
                 id_nw = (String)func_args[0];
             }
             int count = 2;
-            int many_delay_msec = 100;
+            int retry_delay_msec = 100;
 
             for (int i = 0; i < count; i++)
             {
                 result = smart.UnlockPrinter2(id_nw);
                 if (result == RC.SUCCESS)
                     return result;
-                System.Threading.Thread.Sleep(many_delay_msec);
+                System.Threading.Thread.Sleep(retry_delay_msec);
             }
 
             if (result != RC.SUCCESS)

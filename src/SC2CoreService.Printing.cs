@@ -357,7 +357,6 @@ namespace TelriRio
         public uint PrintInitialized(JsonArray func_args, ref string console_msg)
         {
             uint ret = 0;
-            int params_size = func_args.Count;
 
             ret = smart.Print();
             if (ret != 0)
@@ -699,7 +698,7 @@ namespace TelriRio
             dTextInfo.cy = h;
             dTextInfo.rotate = RotateDegree.ROTATE_0_DEGREE;
             dTextInfo.align = iAlign;
-            dTextInfo.color = (int)(iRed | (iGreen << 8) | (iBlue << 16));
+            dTextInfo.color = iRed | (iGreen << 8) | (iBlue << 16);
             dTextInfo.fontHeight = iHeight;
             dTextInfo.fontWidth = 0;
             dTextInfo.option = FONT_OPTION.FONT_OPTION_NONE;
@@ -748,7 +747,7 @@ namespace TelriRio
         {
             uint ret = 0;
             int params_size = func_args.Count;
-            string tmpPath = Path.Combine(Path.GetTempPath(), "tmp.bmp"); ;
+            string tmpPath = Path.Combine(Path.GetTempPath(), "tmp.bmp");
 
             byte layer = 0x00;
             byte mode = 0x02;
@@ -805,7 +804,7 @@ namespace TelriRio
                 catch (Exception)
                 {
                     console_msg = "failed : bad image";
-                    return 0x80000004;
+                    return (uint)ERROR_CODE.ERR_INVALID_PARAM;
                 }
             }
             
@@ -909,7 +908,7 @@ namespace TelriRio
                 catch (Exception)
                 {
                     console_msg = "failed : bad image";
-                    return 0x80000004;
+                    return (uint)ERROR_CODE.ERR_INVALID_PARAM;
                 }
             }
 
@@ -980,7 +979,6 @@ namespace TelriRio
         public uint Print(JsonArray func_args, ref string console_msg)
         {
             uint ret = 0;
-            int params_size = func_args.Count;
 
             if (DeviceCtx.ShouldPrint)
             {

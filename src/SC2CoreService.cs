@@ -202,8 +202,8 @@ public abstract partial class SC2CoreService
     /// </summary>
     public uint DrawBarcodeCompat(JsonArray func_args, ref string console_msg)
     {
-        string bcalign = ((string)func_args[9]);
-        if ("CODE128".Equals(bcalign))
+        string barcode_type = (string)func_args[9];
+        if ("CODE128".Equals(barcode_type))
         { 
             func_args[9] = "CODE128(B)";
         }
@@ -315,9 +315,7 @@ public abstract partial class SC2CoreService
         SC2.CSC2.PRINTERLIST printerlist = new SC2.CSC2.PRINTERLIST();
         smart.GetDeviceList(ref printerlist, connect_timeout);
 
-        string response_json = JsonSerializer.Serialize(printerlist);
-
-        func_result = response_json;
+        func_result = JsonSerializer.Serialize(printerlist);
  
         console_msg = "[ " + JoinValues<SC2.CSC2.PRINTERITEM, string>(printerlist.item, dev => dev.name, ", ") + " ]";
 
@@ -327,7 +325,6 @@ public abstract partial class SC2CoreService
     public uint GetHeadInfo(JsonArray func_args, ref string func_result, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
 
-        int argc = func_args.Count;
         string szSerial = "";
         int nRegister = -1;
         resp = smart.GetHeadInfo(ref szSerial, ref nRegister);
@@ -341,16 +338,13 @@ public abstract partial class SC2CoreService
             { "head_register", nRegister}
         };
 
-        string response_json = JsonSerializer.Serialize(head_info_json);
-
-        func_result = response_json;
+        func_result = JsonSerializer.Serialize(head_info_json);
         console_msg = "[ " + JoinJsonValues(head_info_json, ", ") + " ]";
         return resp;
     }
 
     public uint GetHeadSerial(JsonArray func_args, ref string func_result, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         string value = "";
         resp = smart.GetHeadSerial(ref value);
@@ -367,7 +361,6 @@ public abstract partial class SC2CoreService
 
     public uint GetRibbonInfo(JsonArray func_args, ref string func_result, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         int type = 0;
         int max = 0;
@@ -396,9 +389,7 @@ public abstract partial class SC2CoreService
             ["remain"] = remain,
             ["grade"] = grade
         };
-        string response_json = JsonSerializer.Serialize(ribbon_info_json);
-
-        func_result = response_json;
+        func_result = JsonSerializer.Serialize(ribbon_info_json);
         console_msg = "[ " + JoinJsonValues(ribbon_info_json, ", ") + " ]";
 
         return resp;
@@ -406,7 +397,6 @@ public abstract partial class SC2CoreService
 
     public uint GetRibbonType(JsonArray func_args, ref string func_result, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         int value = 0;
         resp = smart.GetRibbonType(ref value);
@@ -416,14 +406,13 @@ public abstract partial class SC2CoreService
         }
 
         func_result = value.ToString();
-        console_msg = "" + func_result;
+        console_msg = func_result;
         return resp;
     }
 
     public uint GetTemperature(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         JsonObject temperature_json = new JsonObject();
 
@@ -507,8 +496,7 @@ public abstract partial class SC2CoreService
                 break;
         }
 
-        string response_json = JsonSerializer.Serialize(temperature_json);
-        func_result = response_json;
+        func_result = JsonSerializer.Serialize(temperature_json);
 
         // Ribbon colour is removed only after func_result has been serialized, so the caller still
         // receives it while the console line leaves it out.
@@ -521,7 +509,6 @@ public abstract partial class SC2CoreService
 
     public uint GetSerial(JsonArray func_args, ref string func_result, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         string value = "";
         resp = smart.GetSerial(ref value);
@@ -633,7 +620,6 @@ public abstract partial class SC2CoreService
 
     public uint ToggleTestMode(JsonArray func_args, ref string console_msg) {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         resp = smart.ToggleTestMode();
         if (resp != (uint)SC2.CSC2.SMART_ERROR.ERR_OK) {
@@ -759,7 +745,6 @@ public abstract partial class SC2CoreService
     public uint CloudLogout(JsonArray func_args, ref string console_msg)
     {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         if (IsDeviceOpened())
         {
@@ -785,28 +770,21 @@ public abstract partial class SC2CoreService
     public uint GetPID(JsonArray func_args, ref string func_result, ref string console_msg)
     {
         uint resp = (uint)SC2.CSC2.SMART_ERROR.ERR_OK;
-        int argc = func_args.Count;
 
         /* No details parameter */
-        SC2.CSC2.PRINTERINFO constInfo = new SC2.CSC2.PRINTERINFO();
+        SC2.CSC2.PRINTERINFO printerInfo = new SC2.CSC2.PRINTERINFO();
         // A failed query stores nothing in the context.
-        resp = smart.GetDeviceInfo(ref constInfo, DeviceCtx.DeviceDescription);
+        resp = smart.GetDeviceInfo(ref printerInfo, DeviceCtx.DeviceDescription);
         if (resp != (uint)SC2.CSC2.SMART_ERROR.ERR_OK)
         {
             console_msg = "failed";
             return resp;
         }
-        int pid_val = constInfo.std.pid;
+        int pid_val = printerInfo.std.pid;
         DeviceCtx.Pid = pid_val;
         DeviceCtx.DeviceGroup = smart.GetDeviceGroup(pid_val);
 
         func_result = pid_val.ToString();
-
-        if (resp != (uint)SC2.CSC2.SMART_ERROR.ERR_OK)
-        {
-            console_msg = "failed";
-            return resp;
-        }
 
         return resp;
     }
