@@ -4,9 +4,7 @@ namespace TelriRio
 {
     internal sealed class Smart70LegacyCompatibility
     {
-        private const string Path = "/SmartPrinterWebSDK/Smart70";
-        private const int TransferTotalStart = 1;
-        private const int TransferIndexStart = 1;
+        private const string Smart70Path = "/SmartPrinterWebSDK/Smart70";
         private readonly MainWindow m;
         public Smart70LegacyCompatibility(MainWindow mainWindow)
         {
@@ -16,18 +14,18 @@ namespace TelriRio
         public WebSocketRoute Route { get; }
         public static bool IsPath(string path)
         {
-            return string.Equals(path, Path, System.StringComparison.OrdinalIgnoreCase);
+            return string.Equals(path, Smart70Path, System.StringComparison.OrdinalIgnoreCase);
         }
         public SdkWebSocketHandleResult ExecuteSdkRequest(WebSocketClientConnection connection, string message)
         {
-            var totalsAndIndexes = 1f.ToString();
+            var initialFunctionResult = 1f.ToString();
 
             var processor = new SdkWebSocketMessageProcessor();
             return processor.Process(
                 message,
                 connection.ClientContext.Accumulator,
                 (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
-                totalsAndIndexes,
+                initialFunctionResult,
                 (function, currentResult, consoleMessage) =>
                 {
                     var websocketSender = new WebSocketClientSender(connection);
@@ -53,9 +51,9 @@ namespace TelriRio
                     return runner.Execute(function, currentResult, consoleMessage);
                 });
         }
-        private static void CloseDeviceConnection(WebSocketClientConnection session)
+        private static void CloseDeviceConnection(WebSocketClientConnection connection)
         {
-            var clientContext = session.ClientContext;
+            var clientContext = connection.ClientContext;
             lock (clientContext.PrinterCommandSync)
             {
                 clientContext.DeviceConnectionClosed = true;

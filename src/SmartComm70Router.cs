@@ -134,7 +134,7 @@ namespace TelriRio
                     // Closes the client's current device after a failure; the null-conditional
                     // skips this when no service is set.
                     ctx.ClientCtx.CurrentService70?.DCLCloseDevice();
-                    return 0xFFFFFFFF;
+                    return Return.SM_FAIL;
                 }
                 // On success the command name is prefixed to the handler's message.
                 payload.console_msg = payload.func_name + " " + payload.console_msg;
@@ -142,7 +142,7 @@ namespace TelriRio
             }
             else {
                 payload.console_msg = payload.func_name + " is not supported by the agent";
-                return 0x80000041;
+                return ErrorCode.SM_F_NOTSUPPORTYET;
             }
         }
 

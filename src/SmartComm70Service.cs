@@ -16,10 +16,6 @@ using System.Collections.Immutable;
 using System.Net.NetworkInformation;
 using System.Reflection;
 
-using BOOL = System.Boolean;
-using BYTE = System.Byte;
-using INT = System.Int32;
-using UINT = System.UInt32;
 
 namespace TelriRio
 {
@@ -29,18 +25,18 @@ namespace TelriRio
         /// Module IDs reported by the device, filled by DCLOpenDevice; 0xff means that role was not
         /// found in the module list.
         /// </summary>
-        private BYTE modI = 0xff;
-        private BYTE modP1 = 0xff;
-        private BYTE modP2 = 0xff;
-        private BYTE modO = 0xff;
-        private BYTE modF = 0xff;
-        private BYTE modL = 0xff;
-        private BYTE modX = 0xff;
+        private byte modI = 0xff;
+        private byte modP1 = 0xff;
+        private byte modP2 = 0xff;
+        private byte modO = 0xff;
+        private byte modF = 0xff;
+        private byte modL = 0xff;
+        private byte modX = 0xff;
         /// <summary>
         /// Default target for card moves and chip commands: the decoder module if present,
         /// otherwise the first 0x40 module.
         /// </summary>
-        private BYTE mod1 = 0xff;
+        private byte mod1 = 0xff;
 
         /// <summary>
         /// Reset by ResetReceivedBase64.
@@ -57,7 +53,7 @@ namespace TelriRio
         /// </summary>
         protected SC70DeviceContext DeviceCtx => device_session.Device;
 
-        protected BOOL IsDeviceOpened() => DeviceCtx.State == DeviceState.Opened;
+        protected bool IsDeviceOpened() => DeviceCtx.State == DeviceState.Opened;
         protected void SetDeviceState(DeviceState state)
         {
             DeviceCtx.State = state;
@@ -96,7 +92,7 @@ namespace TelriRio
             return DeviceCtx.PrintSide;
         }
 
-        public UINT GetConnType()
+        public uint GetConnType()
         {
             return DeviceCtx.ConnectionType;
         }
@@ -128,7 +124,7 @@ namespace TelriRio
         }
 
 
-        public BOOL CardEject()
+        public bool CardEject()
         {
             if (smart.CardEject(mod1) != 0)
             {
@@ -138,7 +134,7 @@ namespace TelriRio
             return true;
         }
 
-        public BOOL DCLCloseDevice()
+        public bool DCLCloseDevice()
         {
             // The state is set to Closed even when the close call fails.
             var ret = smart.DCLCloseDevice() == 0;
@@ -152,7 +148,7 @@ namespace TelriRio
         /// </summary>
         public long GetStatus()
         {
-            UINT err = 0;
+            uint err = 0;
             long func_status = 0;
 
             err = smart.GetStatus(modP1, ref func_status);
@@ -165,11 +161,11 @@ namespace TelriRio
 
         public bool GetPreviewBitmap(byte page, ref Bitmap bitmap, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             // With front-only printing the back page has no preview, so a null bitmap is returned
             // as success without asking the device.
             if (DeviceCtx.PrintSide == 0 && page == 1)
-            {   // if printside = 1 and get back preview
+            {
                 bitmap = null;
             }
             else
@@ -253,7 +249,7 @@ namespace TelriRio
             int func_args_length = func_args.Count();
 
             SM7PRINTERLIST list = new SM7PRINTERLIST();
-            int connect_option = (int)1;
+            int connect_option = 1;
             if (func_args_length > 0)
             {
                 if (func_args[0] != null)
@@ -265,15 +261,14 @@ namespace TelriRio
             smart.GetDeviceList(ref list, connect_option);
 
             // Returns 0 whatever the listing did; an empty list still serializes and succeeds.
-            string encodeng = JsonSerializer.Serialize(list, new JsonSerializerOptions());
-            func_result = encodeng;
+            func_result = JsonSerializer.Serialize(list, new JsonSerializerOptions());
 
             return 0;
         }
 
         public uint GetRibbonRemain(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             int remain = 0;
@@ -301,7 +296,7 @@ namespace TelriRio
 
         public uint GetStatus(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -331,7 +326,7 @@ namespace TelriRio
 
         public uint GetModules(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             byte[] result_data = new byte[0];
 
             err = smart.GetModules(ref result_data);
@@ -355,7 +350,7 @@ namespace TelriRio
 
         public uint GetVRInfo(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -390,11 +385,11 @@ namespace TelriRio
 
         public uint DCLOpenDevice(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             string device_desc = "SMART-70";
-            int connect_option = (int)2;
+            int connect_option = 2;
             int device_index = 1;
             int handling_err = 0;
 
@@ -445,7 +440,7 @@ namespace TelriRio
 
             // The third argument is passed as the connect option of the device list, so the value
             // named device_index filters the listing, not an index into it.
-            var should_find_device = GetTargetDevice(device_desc, device_index, out selected_device, ref console_msg);
+            var is_found = GetTargetDevice(device_desc, device_index, out selected_device, ref console_msg);
             // Set even when the lookup fails; the lookup then yields a default item, and the open
             // below proceeds with it unless handling_err is 1.
             DeviceCtx.DeviceDescription = selected_device.desc;
@@ -454,7 +449,7 @@ namespace TelriRio
 
             // With handling_err 0 a missing device is not fatal here; the open call below reports
             // its own error instead.
-            if (handling_err == 1 && should_find_device == false)
+            if (handling_err == 1 && is_found == false)
             {
                 console_msg = "failed : Can't Find Matching Device!";
                 return 0x80000004;
@@ -465,7 +460,7 @@ namespace TelriRio
 
             // 0xFFFF is replaced in both branches, so the stored connection type is always 1
             // (USB), 2 (USB bridge) or 3 (network).
-            UINT conn_type = 0xFFFF;
+            uint conn_type = 0xFFFF;
             string connstr = "";
             if (psinfo.std.dev_type == 1)
             {
@@ -498,81 +493,81 @@ namespace TelriRio
             }
             SetDeviceState(DeviceState.Opened);
 
-            byte[] func_result = new byte[0];
+            byte[] modules = new byte[0];
 
             // Module enumeration runs right after opening because every default module ID below
             // depends on it.
-            err = smart.GetModules(ref func_result);
+            err = smart.GetModules(ref modules);
             if (err != 0)
             {
                 console_msg = "failed";
                 return err;
             }
 
-            for (int i = 0; i < func_result.Length; i++)
+            for (int i = 0; i < modules.Length; i++)
             {
-                console_msg += string.Format("{0}{1:X2}", (i == 0 ? "" : "-"), func_result[i]);
+                console_msg += string.Format("{0}{1:X2}", (i == 0 ? "" : "-"), modules[i]);
             }
             // The message carries the module list as dash-separated hex plus the connection kind,
             // e.g. "11-41-62, USB".
             console_msg += ", " + connstr;
 
-            byte mod_Printer = 0xff;
+            byte mod_Input = 0xff;
+            byte mod_Printer1 = 0xff;
             byte mod_Printer2 = 0xff;
-            byte mod_Printer3 = 0xff;
             byte mod_Fin = 0xff;
             byte mod_Lam = 0xff;
             byte mod_LTY = 0xff;
-            byte mod_Decorder = 0xff;
+            byte mod_Decoder = 0xff;
             byte mod_rdr = 0xff;
 
-            for (int i = 0; i < func_result.Length; i++)
+            for (int i = 0; i < modules.Length; i++)
             {
                 // The high nibble of each module ID selects its role; the low nibble is kept in
                 // the stored ID, so 0x41 and 0x42 both count as 0x40 modules.
-                switch (func_result[i] & 0xF0)
+                switch (modules[i] & 0xF0)
                 {
                     // The 0x10 and 0x20 groups share one slot, so the last one listed in the
                     // module list wins.
-                    case 0x10: mod_Printer = func_result[i]; break;
-                    case 0x20: mod_Printer = func_result[i]; break;
+                    case 0x10: mod_Input = modules[i]; break;
+                    case 0x20: mod_Input = modules[i]; break;
                     // The first 0x40 module becomes the primary unit and a second one the
                     // secondary unit; any third 0x40 module overwrites the secondary slot.
                     case 0x40:
-                        if (mod_Printer2 == 0xff)
-                            mod_Printer2 = func_result[i];
+                        if (mod_Printer1 == 0xff)
+                            mod_Printer1 = modules[i];
                         else
-                            mod_Printer3 = func_result[i];
+                            mod_Printer2 = modules[i];
                         break;
-                    case 0x50: mod_LTY = func_result[i]; break;
+                    case 0x50: mod_LTY = modules[i]; break;
                     // Within the 0x60 group only the exact ID 0x62 is treated as the decoder;
                     // every other 0x6X ID is stored as the output bin module.
                     case 0x60:
-                        if (func_result[i] == 0x62)
-                            mod_Decorder = func_result[i];
+                        if (modules[i] == 0x62)
+                            mod_Decoder = modules[i];
                         else
-                            mod_Fin = func_result[i];
+                            mod_Fin = modules[i];
                         break;
-                    case 0x70: mod_Lam = func_result[i]; break;
+                    case 0x70: mod_Lam = modules[i]; break;
                 }
             }
 
             // Card moves and chip calls default to the decoder when one exists, else to the first
             // 0x40 module; 0xff stays if neither was reported.
-            if (mod_Decorder != 0xff)
-                mod_rdr = mod_Decorder;
+            if (mod_Decoder != 0xff)
+                mod_rdr = mod_Decoder;
             else
-                mod_rdr = mod_Printer2;
+                mod_rdr = mod_Printer1;
 
             // These fields are only written here, so until a successful open every default module
             // ID stays 0xff.
-            modI = mod_Printer;
-            modP1 = mod_Printer2;
-            modP2 = mod_Printer3;
+            modI = mod_Input;
+            modP1 = mod_Printer1;
+            modP2 = mod_Printer2;
             modO = mod_Lam;
             modF = mod_Fin;
             modL = mod_LTY;
-            modX = mod_Decorder;
+            modX = mod_Decoder;
             mod1 = mod_rdr;
 
             return err;
@@ -580,7 +575,7 @@ namespace TelriRio
 
         public uint RequestPreemption(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
             err = smart.RequestPreemption();
 
@@ -596,7 +591,7 @@ namespace TelriRio
 
         public uint ReleasePreemption(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
             err = smart.ReleasePreemption();
 
@@ -612,7 +607,7 @@ namespace TelriRio
 
         public uint DCLCloseDevice(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
             err = smart.DCLCloseDevice();
             // State becomes Closed before the result is checked, so a failed close still marks the
@@ -631,10 +626,10 @@ namespace TelriRio
 
         public uint ManualMode(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             byte mod_id = mod1;
-            BOOL feeder = false;
+            bool feeder = false;
 
             if (func_args_length > 0)
             {
@@ -663,17 +658,17 @@ namespace TelriRio
 
         public uint InitPrinter(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = modP1;
             // Defaults: orientation 2, front side, print mode 0, no rotation.
             InitOptions option = new InitOptions
             {
-                orientation = (Int16)2,
-                printSide = (int)0,
+                orientation = 2,
+                printSide = 0,
                 printMode = 0,
-                rotate180 = (BOOL)false
+                rotate180 = false
             };
             string device_color_profile = "";
 
@@ -784,7 +779,7 @@ namespace TelriRio
 
         public uint PrintInitialized(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             err = smart.Print();
@@ -800,7 +795,7 @@ namespace TelriRio
 
         public uint ManualModeOn(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -836,7 +831,7 @@ namespace TelriRio
 
         public uint ManualModeOff(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -882,7 +877,7 @@ namespace TelriRio
 
         public uint SetFinCallback(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
             // The pointer comes from the delegate stored in a field, which keeps it reachable for
             // as long as this service exists.
@@ -898,7 +893,7 @@ namespace TelriRio
 
         public uint WaitJobFinished(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
             // Polls once a second until the job queue reports no remaining jobs; any query error
             // ends the loop and is returned.
@@ -927,7 +922,7 @@ namespace TelriRio
 
         public uint SBSStart(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             // Preemption is taken before any other step, so a failure here returns before the
@@ -980,7 +975,7 @@ namespace TelriRio
 
         public uint SBSEnd(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             // Same one-second poll as WaitJobFinished, so the job queue is empty before manual
@@ -1049,13 +1044,13 @@ namespace TelriRio
                 console_msg = "failed: devmode is required.";
             }
 
-            UINT err = 0;
-            JsonObject test_devmode = new JsonObject();
+            uint err = 0;
+            JsonObject devmode = new JsonObject();
             if (func_args_length > 0)
             {
                 if (func_args[0] != null)
                 {
-                    test_devmode = (JsonObject)(func_args[0]);
+                    devmode = (JsonObject)(func_args[0]);
                 }
             }
 
@@ -1079,7 +1074,7 @@ namespace TelriRio
 
             // Settings are read first and then overlaid, so keys missing from the JSON keep the
             // device's current values.
-            if (!SetDevmode70((JsonObject)test_devmode, ref smart70_dm))
+            if (!SetDevmode70(devmode, ref smart70_dm))
                 return 1;
 
             err = smart.SetPrinterSettings(mod_id, smart70_dm);
@@ -1101,9 +1096,9 @@ namespace TelriRio
 
         public uint IsReadyInsertJob(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
 
-            UINT func_result = 0;
+            uint func_result = 0;
 
             // Polls every 200 ms until the device reports 0 (ready) or the call itself fails.
             while (err == 0)
@@ -1127,7 +1122,7 @@ namespace TelriRio
 
         public uint CardIn(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1170,7 +1165,7 @@ namespace TelriRio
 
         public uint CardMove(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             // Defaults move the card from the input module to the default card-handling module;
@@ -1230,7 +1225,7 @@ namespace TelriRio
 
         public uint CardEject(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1256,30 +1251,30 @@ namespace TelriRio
 
         public uint DrawText(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             if (func_args_length < 14)
             {
                 console_msg = "failed : page, panel, x, y, cx, cy, align, r, g, b, fontface, fontstyle, fontsize, textdata are required";
-                return 0x80000004;
+                return ErrorCode.SM_F_INVALIDPARAM;
             }
 
             // Only JSON null takes the fallback; every one of the 14 positions must still be
             // present because of the length check above.
             byte page = (byte)(func_args[0] ?? (byte)0);
             byte panel = (byte)(func_args[1] ?? (byte)1);
-            int x = (int)(func_args[2] ?? (int)100);
-            int y = (int)(func_args[3] ?? (int)200);
-            int cx = (int)(func_args[4] ?? (int)300);
-            int cy = (int)(func_args[5] ?? (int)400);
-            int align = (int)(func_args[6] ?? (int)1);
-            int r = (int)(func_args[7] ?? (int)0);
-            int g = (int)(func_args[8] ?? (int)0);
-            int b = (int)(func_args[9] ?? (int)0);
+            int x = (int)(func_args[2] ?? 100);
+            int y = (int)(func_args[3] ?? 200);
+            int cx = (int)(func_args[4] ?? 300);
+            int cy = (int)(func_args[5] ?? 400);
+            int align = (int)(func_args[6] ?? 1);
+            int r = (int)(func_args[7] ?? 0);
+            int g = (int)(func_args[8] ?? 0);
+            int b = (int)(func_args[9] ?? 0);
             string fontface = (string)(func_args[10] ?? "Arial");
             byte fontstyle = (byte)(func_args[11] ?? (byte)1);
-            int fontsize = (int)(func_args[12] ?? (int)18);
+            int fontsize = (int)(func_args[12] ?? 18);
             string textdata = (string)(func_args[13] ?? "Default Text");
 
             int ribbon_type = 0;
@@ -1299,7 +1294,7 @@ namespace TelriRio
             DT2.y = y;
             DT2.cx = cx;
             DT2.cy = cy;
-            DT2.rotate = (int)0;
+            DT2.rotate = 0;
             DT2.align = align;
             // Colour is packed as 0x00BBGGRR, e.g. r=255, g=128, b=0 gives 0x000080FF.
             DT2.color = r | (g << 8) | (b << 16);
@@ -1325,7 +1320,7 @@ namespace TelriRio
 
         public uint DrawImage(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             // Decoded images always go to the same temp file, so concurrent calls overwrite each
             // other's image.
@@ -1334,15 +1329,15 @@ namespace TelriRio
             if (func_args_length < 7)
             {
                 console_msg = "failed : page, panel, x, y, cx, cy, image-data are required";
-                return 0x80000004;
+                return ErrorCode.SM_F_INVALIDPARAM;
             }
 
             byte page = (byte)(func_args[0] ?? (byte)0);
             byte panel = (byte)(func_args[1] ?? (byte)1);
-            int x = (int)(func_args[2] ?? (int)100);
-            int y = (int)(func_args[3] ?? (int)200);
-            int cx = (int)(func_args[4] ?? (int)300);
-            int cy = (int)(func_args[5] ?? (int)400);
+            int x = (int)(func_args[2] ?? 100);
+            int y = (int)(func_args[3] ?? 200);
+            int cx = (int)(func_args[4] ?? 300);
+            int cy = (int)(func_args[5] ?? 400);
             var image_path = (string)(func_args[6] ?? "data:image/bmp;base64,Qk1KAAAAAAAAAD4AAAAoAAAAAwAAAAMAAAABAAEAAAAAAAwAAADEDgAAxA4AAAAAAAAAAAAAAAAAAP///wCgAAAAAAAAAKAAAAA=");
             string base64Head = ";base64,";
 
@@ -1376,7 +1371,7 @@ namespace TelriRio
                 catch (System.Exception)
                 {
                     console_msg = "failed : bad image";
-                    return 0x80000004;
+                    return ErrorCode.SM_F_INVALIDPARAM;
                 }
             }
 
@@ -1405,15 +1400,15 @@ namespace TelriRio
 
         public uint PrintJob(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
-            int func_result = (int)0;
+            int func_result = 0;
             // When the context says not to print, the device call is skipped and the method
             // reports success with result 0.
             if (DeviceCtx.ShouldPrint)
             {
-                int mode = (int)1;
+                int mode = 1;
 
                 if (func_args_length > 0)
                 {
@@ -1438,7 +1433,7 @@ namespace TelriRio
 
         public uint RFCardTest(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             JsonArray test_write = new JsonArray();
@@ -1494,7 +1489,7 @@ namespace TelriRio
 
         public uint CardMovePosition(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1529,7 +1524,7 @@ namespace TelriRio
 
         public uint CardMoveRF(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1556,7 +1551,7 @@ namespace TelriRio
 
         public uint RFPowerOn(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1581,23 +1576,23 @@ namespace TelriRio
                 return err;
             }
 
-            string tmp = "";
+            string atr = "";
             // Only the length reported back by the device is printed, so stale bytes past it in
             // the 64-byte buffer never appear, e.g. length 5 gives "3B 8F 80 01 80 ".
             for (int i = 0; i < func_result_length; i++)
             {
-                tmp += string.Format("{0:X02} ", func_result_arr[i]);
+                atr += string.Format("{0:X02} ", func_result_arr[i]);
             }
 
-            func_result = tmp;
-            console_msg = tmp;
+            func_result = atr;
+            console_msg = atr;
 
             return err;
         }
 
         public uint RFPowerOff(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1624,7 +1619,7 @@ namespace TelriRio
 
         public uint ICPowerOn(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1648,21 +1643,21 @@ namespace TelriRio
                 return err;
             }
 
-            string tmp = "";
+            string atr = "";
             for (int i = 0; i < func_result_length; i++)
             {
-                tmp += string.Format("{0:X02} ", func_result_arr[i]);
+                atr += string.Format("{0:X02} ", func_result_arr[i]);
             }
 
-            func_result = tmp;
-            console_msg = tmp;
+            func_result = atr;
+            console_msg = atr;
 
             return err;
         }
 
         public uint ICPowerOff(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1689,7 +1684,7 @@ namespace TelriRio
 
         public uint ICGetATR(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             int channel = 0;
 
@@ -1703,9 +1698,9 @@ namespace TelriRio
                 }
             }
 
-            byte[] tmp = new byte[1];
+            byte[] atr = new byte[1];
 
-            err = smart.ICGetATR(channel, ref tmp);
+            err = smart.ICGetATR(channel, ref atr);
 
             if (err != 0)
             {
@@ -1716,9 +1711,9 @@ namespace TelriRio
             string result = "";
             // The last two bytes are left out of the printed result, as with the transmit replies,
             // so a 3-byte buffer shows only its first byte.
-            for (int i = 0; i < tmp.Length - 2; i++)
+            for (int i = 0; i < atr.Length - 2; i++)
             {
-                result = result + string.Format("{0:X02} ", tmp[i]);
+                result = result + string.Format("{0:X02} ", atr[i]);
             }
             console_msg = console_msg + string.Format("        Receive : {0}\n", result);
 
@@ -1730,7 +1725,7 @@ namespace TelriRio
 
         public uint CardEjectBin(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             byte mod_id = mod1;
@@ -1757,7 +1752,7 @@ namespace TelriRio
 
         public uint RFValidation(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             uint flag_check = 0;
@@ -1793,8 +1788,8 @@ namespace TelriRio
 
             // Passes the buffer capacity in; the call replaces it with the number of bytes
             // actually returned.
-            int func_sub_reslut_length = func_sub_result.Length;
-            err = smart.RFPowerOn(mod_id, func_sub_result, ref func_sub_reslut_length);
+            int func_sub_result_length = func_sub_result.Length;
+            err = smart.RFPowerOn(mod_id, func_sub_result, ref func_sub_result_length);
 
             // A card passes when the RF power-on result agrees with the expected kind: flag 0
             // expects power-on to fail, flag 1 expects it to succeed.
@@ -1817,7 +1812,7 @@ namespace TelriRio
 
         public uint SpoolPrint(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             int isheld = 1;
@@ -1844,7 +1839,7 @@ namespace TelriRio
 
         public uint CheckSpoolPrint(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             int should_print = 1;
@@ -1871,7 +1866,7 @@ namespace TelriRio
 
         public uint IsReadySpoolPrint(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
 
             // The default module number is the low nibble of the modI ID, e.g. ID 0x11 gives 1.
@@ -1892,7 +1887,7 @@ namespace TelriRio
             {
                 Thread.Sleep(1000);
                 err = smart.IsReadySpoolPrint(module);
-                if (err == 0xFFFFFFFF)
+                if (err == Return.SM_FAIL)
                 {
                     console_msg = "failed";
                     return err;
@@ -1904,7 +1899,7 @@ namespace TelriRio
 
         public uint IsReadyToEject(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             // Only a message is set here; the defaults below still apply and the wait proceeds.
             if (func_args_length < 2)
@@ -1938,7 +1933,7 @@ namespace TelriRio
             {
                 Thread.Sleep(1000);
                 err = smart.IsReadyToEject(module, module_out, 0);
-                if (err == 0xFFFFFFFF)
+                if (err == Return.SM_FAIL)
                 {
                     console_msg = "failed";
                     return err;
@@ -1951,15 +1946,14 @@ namespace TelriRio
         public uint IsOpened(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
             // Reports the cached state in this service, not a live query of the device.
-            bool result = IsDeviceOpened();
-            func_result = result.ToString();
+            func_result = IsDeviceOpened().ToString();
 
             return 0;
         }
 
         public uint RFTransmit(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             byte mod_id = mod1;
             JsonArray tx_apdu = new JsonArray();
@@ -1981,13 +1975,13 @@ namespace TelriRio
 
             byte[] card_apdu = tx_apdu.GetValues<byte>().ToArray();
 
-            byte[] test_receive = new byte[1];
+            byte[] response = new byte[1];
 
             console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(card_apdu));
-            err = smart.RFTransmit(mod_id, card_apdu, ref test_receive);
+            err = smart.RFTransmit(mod_id, card_apdu, ref response);
             if (err == 0)
             {
-                console_msg = console_msg + string.Format("OK\n");
+                console_msg = console_msg + "OK\n";
             }
             else
             {
@@ -1999,9 +1993,9 @@ namespace TelriRio
                 string result = "";
                 // The final two bytes of the reply are the status word and are left out of the
                 // data shown; a reply of "12 34 90 00" prints "12 34 ".
-                for (int i = 0; i < (test_receive.Length - 2); i++)
+                for (int i = 0; i < (response.Length - 2); i++)
                 {
-                    result = result + string.Format("{0:X02} ", test_receive[i]);
+                    result = result + string.Format("{0:X02} ", response[i]);
                 }
                 console_msg = console_msg + string.Format("        Receive : {0}\n", result);
                 func_result = result;
@@ -2017,7 +2011,7 @@ namespace TelriRio
 
         public uint ICTransmit(System.Text.Json.Nodes.JsonArray func_args, ref string func_result, ref string console_msg)
         {
-            UINT err = 0;
+            uint err = 0;
             int func_args_length = func_args.Count();
             byte channel = mod1;
 
@@ -2040,16 +2034,16 @@ namespace TelriRio
 
             byte[] card_apdu = tx_apdu.GetValues<byte>().ToArray();
 
-            byte[] test_receive = new byte[1];
+            byte[] response = new byte[1];
 
             int len = 0;
 
             console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(card_apdu));
-            err = smart.ICTransmit(channel, card_apdu, card_apdu.Length, ref test_receive, ref len);
+            err = smart.ICTransmit(channel, card_apdu, card_apdu.Length, ref response, ref len);
 
             if (err == 0)
             {
-                console_msg = console_msg + string.Format("OK\n");
+                console_msg = console_msg + "OK\n";
             }
             else
             {
@@ -2063,7 +2057,7 @@ namespace TelriRio
                 // printed, including any trailing status.
                 for (int i = 0; i < len; i++)
                 {
-                    result = result + string.Format("{0:X02} ", test_receive[i]);
+                    result = result + string.Format("{0:X02} ", response[i]);
                 }
                 console_msg = console_msg + string.Format("        Receive : {0}\n", result);
                 func_result = result;
@@ -2077,10 +2071,10 @@ namespace TelriRio
             return err;
         }
 
-        private UINT Mifare_General(byte mod, byte[] btwrite, int nlen, ref string console_msg)
+        private uint Mifare_General(byte mod, byte[] btwrite, int nlen, ref string console_msg)
         {
-            UINT err = 0;
-            BOOL check = true;
+            uint err = 0;
+            bool check = true;
 
             try
             {
@@ -2088,13 +2082,13 @@ namespace TelriRio
                 {
                     // Standard PC/SC pseudo-APDU that asks the reader for the card serial number.
                     byte[] get_csn = { 0xFF, 0xCA, 0x00, 0x00, 0x00 };
-                    byte[] test_receive = new byte[1];
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : GetCSN\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(get_csn));
-                    err = smart.RFTransmit(mod, get_csn, ref test_receive);
+                    err = smart.RFTransmit(mod, get_csn, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2104,9 +2098,9 @@ namespace TelriRio
                     if (err == 0)
                     {
                         string csn = "";
-                        for (int i = 0; i < (test_receive.Length - 2); i++)
+                        for (int i = 0; i < (response.Length - 2); i++)
                         {
-                            csn = csn + string.Format("{0:X02} ", test_receive[i]);
+                            csn = csn + string.Format("{0:X02} ", response[i]);
                         }
                         console_msg = console_msg + string.Format("        CSN : {0}\n", csn);
                     }
@@ -2117,13 +2111,13 @@ namespace TelriRio
                     // PC/SC load-key command; the six bytes after the length are the key placed in
                     // the reader's key slot.
                     byte[] LoadKey = { 0xFF, 0x82, 0x20, 0x02, 0x06, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
-                    byte[] test_receive = new byte[1];
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : LoadKey\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(LoadKey));
-                    err = smart.RFTransmit(mod, LoadKey, ref test_receive);
+                    err = smart.RFTransmit(mod, LoadKey, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2133,7 +2127,7 @@ namespace TelriRio
                     {
                         // Each step succeeds only when the reply ends in status word 90 00; later
                         // steps run only while err is 0 and check stays true.
-                        check = (test_receive[test_receive.Length - 2] == 0x90) && (test_receive[test_receive.Length - 1] == 0);
+                        check = (response[response.Length - 2] == 0x90) && (response[response.Length - 1] == 0);
                     }
                 }
 
@@ -2141,14 +2135,14 @@ namespace TelriRio
                 {
                     // PC/SC general authenticate against block 2 with key type 0x60, using the key
                     // loaded in the previous step.
-                    byte[] Authentication_Key = { 0xFF, 0x86, 0x00, 0x00, 0x05, 0x01, 0x00, 0x02, (byte)0x60, 0x02 };
-                    byte[] test_receive = new byte[1];
+                    byte[] Authentication_Key = { 0xFF, 0x86, 0x00, 0x00, 0x05, 0x01, 0x00, 0x02, 0x60, 0x02 };
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Auth\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(Authentication_Key));
-                    err = smart.RFTransmit(mod, Authentication_Key, ref test_receive);
+                    err = smart.RFTransmit(mod, Authentication_Key, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2156,7 +2150,7 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        check = (test_receive[test_receive.Length - 2] == 0x90) && (test_receive[test_receive.Length - 1] == 0);
+                        check = (response[response.Length - 2] == 0x90) && (response[response.Length - 1] == 0);
                     }
                 }
 
@@ -2164,19 +2158,19 @@ namespace TelriRio
                 {
                     // PC/SC update-binary header for block 2 with a 16-byte body; the caller's
                     // bytes are appended after the 5-byte header.
-                    byte[] Write_Block = new byte[] { 0xFF, 0xD6, 0x00, 0x02, (byte)0x10 };
-                    int ncidx = Write_Block.Length;
+                    byte[] Write_Block = new byte[] { 0xFF, 0xD6, 0x00, 0x02, 0x10 };
+                    int header_length = Write_Block.Length;
                     // The body is fixed at 16 bytes, so btwrite must hold at most 16 bytes or
                     // CopyTo throws; fewer bytes leave zero padding.
                     Array.Resize(ref Write_Block, Write_Block.Length + 16);
-                    btwrite.CopyTo(Write_Block, ncidx);
-                    byte[] test_receive = new byte[1];
+                    btwrite.CopyTo(Write_Block, header_length);
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Write\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(Write_Block));
-                    err = smart.RFTransmit(mod, Write_Block, ref test_receive);
+                    err = smart.RFTransmit(mod, Write_Block, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2184,22 +2178,22 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
-                        check = (test_receive[test_receive.Length - 2] == 0x90) && (test_receive[test_receive.Length - 1] == 0);
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
+                        check = (response[response.Length - 2] == 0x90) && (response[response.Length - 1] == 0);
                     }
                 }
 
                 if (err == 0 & check)
                 {
                     // Reads back block 2 (16 bytes) so it can be compared with what was written.
-                    byte[] read_block = { 0xFF, 0xB0, 0x00, 0x02, (byte)0x10 };
-                    byte[] test_receive = new byte[1];
+                    byte[] read_block = { 0xFF, 0xB0, 0x00, 0x02, 0x10 };
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Read\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(read_block));
-                    err = smart.RFTransmit(mod, read_block, ref test_receive);
+                    err = smart.RFTransmit(mod, read_block, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2207,18 +2201,18 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
-                        check = (test_receive[test_receive.Length - 2] == 0x90) && (test_receive[test_receive.Length - 1] == 0);
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
+                        check = (response[response.Length - 2] == 0x90) && (response[response.Length - 1] == 0);
                         if (check)
                         {
                             // The reply must be the data plus a two-byte status word; for a
                             // 16-byte block the reply length is 18.
-                            bool bSame = (btwrite.Length == test_receive.Length - 2);
+                            bool bSame = (btwrite.Length == response.Length - 2);
                             if (bSame)
                             {
                                 for (int i = 0; i < btwrite.Length; i++)
                                 {
-                                    if (btwrite[i] != test_receive[i])
+                                    if (btwrite[i] != response[i])
                                     {
                                         bSame = false;
                                         break;
@@ -2246,23 +2240,23 @@ namespace TelriRio
             return err;
         }
 
-        private UINT Mifare_DUALi(byte mod, byte[] btwrite, int nlen, ref string console_msg)
+        private uint Mifare_DUALi(byte mod, byte[] btwrite, int nlen, ref string console_msg)
         {
-            UINT err = 0;
-            BOOL check = true;
+            uint err = 0;
+            bool check = true;
 
             try
             {
                 if (err == 0)
                 {
                     byte[] get_csn = { 0xFD, 0x00, 0x00, 0x00, 0x01, 0x17 };
-                    byte[] test_receive = new byte[1];
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : GetCSN\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(get_csn));
-                    err = smart.RFTransmit(mod, get_csn, ref test_receive);
+                    err = smart.RFTransmit(mod, get_csn, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2271,17 +2265,17 @@ namespace TelriRio
 
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
                         // On this reader the first reply byte is the status; 0x00 means success
                         // and gates every following step.
-                        check = (test_receive[0] == 0x00);
+                        check = (response[0] == 0x00);
                         if (check)
                         {
                             int nLen = 4;
                             int nIdx = 1;
                             // The byte at offset 9 selects the serial number length: 1 or 0xFF
                             // gives 4 bytes, 2 gives 7, 3 gives 10; other values keep 4.
-                            byte thetype = test_receive[nIdx + 8];
+                            byte thetype = response[nIdx + 8];
                             switch (thetype)
                             {
                                 case 1: nLen = 4; break;
@@ -2295,7 +2289,7 @@ namespace TelriRio
                             {
                                 // Serial bytes start right after the type byte, at offset 10 of
                                 // the reply.
-                                csn = csn + string.Format("{0:X02}", test_receive[nIdx + 9 + i]);
+                                csn = csn + string.Format("{0:X02}", response[nIdx + 9 + i]);
                             }
 
                             console_msg = console_msg + string.Format("        CSN : {0}\n", csn);
@@ -2307,13 +2301,13 @@ namespace TelriRio
                 if (err == 0 & check)
                 {
                     byte[] LoadKey = { 0xfD, 0x2F, 0x00, 0x00, 0x06, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
-                    byte[] test_receive = new byte[1];
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : LoadKey\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(LoadKey));
-                    err = smart.RFTransmit(mod, LoadKey, ref test_receive);
+                    err = smart.RFTransmit(mod, LoadKey, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2321,26 +2315,26 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
-                        check = (test_receive[0] == 0x00);
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
+                        check = (response[0] == 0x00);
                     }
                 }
 
                 if (err == 0 & check)
                 {
                     byte[] Write_Block = new byte[] { 0xFD, 0x37, 0x00, 0x00, 0x11, 0x02 };
-                    int ncidx = Write_Block.Length;
+                    int header_length = Write_Block.Length;
                     // The payload is a fixed 16-byte block after the 6-byte header, so btwrite
                     // longer than 16 bytes throws.
                     Array.Resize(ref Write_Block, Write_Block.Length + 16);
-                    btwrite.CopyTo(Write_Block, ncidx);
-                    byte[] test_receive = new byte[1];
+                    btwrite.CopyTo(Write_Block, header_length);
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Write\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(Write_Block));
-                    err = smart.RFTransmit(mod, Write_Block, ref test_receive);
+                    err = smart.RFTransmit(mod, Write_Block, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2348,21 +2342,21 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
-                        check = (test_receive[0] == 0x00);
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
+                        check = (response[0] == 0x00);
                     }
                 }
 
                 if (err == 0 & check)
                 {
                     byte[] read_block = new byte[] { 0xFD, 0x35, 0x00, 0x00, 0x01, 0x02 };
-                    byte[] test_receive = new byte[1];
+                    byte[] response = new byte[1];
                     console_msg = console_msg + "> Contactless Encoding : Read\n";
                     console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(read_block));
-                    err = smart.RFTransmit(mod, read_block, ref test_receive);
+                    err = smart.RFTransmit(mod, read_block, ref response);
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("OK\n");
+                        console_msg = console_msg + "OK\n";
                     }
                     else
                     {
@@ -2370,20 +2364,20 @@ namespace TelriRio
                     }
                     if (err == 0)
                     {
-                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(test_receive));
-                        check = (test_receive[0] == 0x00);
+                        console_msg = console_msg + string.Format("        RECV : {0}\n", Bin2Str(response));
+                        check = (response[0] == 0x00);
                         if (check)
                         {
                             // The read reply is one status byte, the data, and two trailing bytes,
                             // so a 16-byte block arrives as 19 bytes.
-                            bool bSame = (btwrite.Length == test_receive.Length - 3);
+                            bool bSame = (btwrite.Length == response.Length - 3);
                             if (bSame)
                             {
                                 for (int i = 0; i < btwrite.Length; i++)
                                 {
                                     // Data starts after the leading status byte, hence the offset
                                     // of 1.
-                                    if (btwrite[i] != test_receive[1 + i])
+                                    if (btwrite[i] != response[1 + i])
                                     {
                                         bSame = false;
                                         break;

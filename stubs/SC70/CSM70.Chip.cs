@@ -88,14 +88,14 @@ namespace SC70
         /// PC/SC pseudo-APDUs (class FF) and the reader's own commands (class FD), whose reply
         /// starts with a result byte (00 = done).
         /// </summary>
-        public uint RFTransmit(byte mod_id, byte[] card_apdu, ref byte[] test_receive)
+        public uint RFTransmit(byte mod_id, byte[] card_apdu, ref byte[] response)
         {
             uint err = CheckCard(mod_id);
             if (err != OK)
                 return err;
             if (card_apdu == null)
                 return ERR_BAD_PARAM;
-            test_receive = card_apdu.Length < 5 ? Sw(0x67, 0x00)
+            response = card_apdu.Length < 5 ? Sw(0x67, 0x00)
                 : card_apdu[0] == 0xFF ? PcscCommand(card_apdu)
                 : card_apdu[0] == 0xFD ? ReaderCommand(card_apdu)
                 : Sw(0x6E, 0x00);
@@ -212,28 +212,28 @@ namespace SC70
         }
 
         /// <summary>The ATR of the powered contact chip, followed by 90 00.</summary>
-        public uint ICGetATR(int channel, ref byte[] tmp)
+        public uint ICGetATR(int channel, ref byte[] atr)
         {
             if (!opened)
                 return ERR_NOT_OPENED;
             if (!icPowered)
                 return ERR_NO_POWER;
-            tmp = Reply(IcAtr, 0x90, 0x00);
+            atr = Reply(IcAtr, 0x90, 0x00);
             return OK;
         }
 
         /// <summary>SELECT, READ BINARY and UPDATE BINARY on the 256-byte file; offset P1 P2.</summary>
-        public uint ICTransmit(byte mod1, byte[] card_apdu, int card_apduLen, ref byte[] test_receive, ref int len)
+        public uint ICTransmit(byte mod_id, byte[] card_apdu, int card_apduLen, ref byte[] response, ref int len)
         {
-            uint err = CheckCard(mod1);
+            uint err = CheckCard(mod_id);
             if (err != OK)
                 return err;
             if (!icPowered)
                 return ERR_NO_POWER;
             if (card_apdu == null || card_apduLen > card_apdu.Length)
                 return ERR_BAD_PARAM;
-            test_receive = IcCommand(card_apdu[..card_apduLen]);
-            len = test_receive.Length;
+            response = IcCommand(card_apdu[..card_apduLen]);
+            len = response.Length;
             return OK;
         }
 

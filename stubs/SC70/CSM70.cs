@@ -123,11 +123,11 @@ namespace SC70
 
         // ---- status, modes and preemption
 
-        public uint GetStatus(byte modP1, ref long func_status)
+        public uint GetStatus(byte mod_id, ref long func_status)
         {
-            uint err = Check(modP1);
+            uint err = Check(mod_id);
             if (err == OK)
-                func_status = manual.Contains(modP1) ? MANUAL_MODE : 0;
+                func_status = manual.Contains(mod_id) ? MANUAL_MODE : 0;
             return err;
         }
 
@@ -215,9 +215,9 @@ namespace SC70
             return OK;
         }
 
-        public uint CardEject(byte mod1)
+        public uint CardEject(byte mod_id)
         {
-            uint err = Check(mod1);
+            uint err = Check(mod_id);
             if (err != OK)
                 return err;
             if (cardModule == 0)
@@ -227,11 +227,11 @@ namespace SC70
             return OK;
         }
 
-        public uint CardEjectBin(byte mod_id, byte modF)
+        public uint CardEjectBin(byte mod_id, byte bin_mod_id)
         {
             uint err = Check(mod_id);
             if (err == OK)
-                err = Check(modF);
+                err = Check(bin_mod_id);
             if (err != OK)
                 return err;
             if (cardModule == 0)
@@ -325,9 +325,9 @@ namespace SC70
         }
 
         /// <summary>The ribbon sits in the printer; any module of the open device reports it.</summary>
-        public uint GetRibbonType(byte modP1, ref int ribbon_type)
+        public uint GetRibbonType(byte mod_id, ref int ribbon_type)
         {
-            uint err = Check(modP1);
+            uint err = Check(mod_id);
             if (err == OK)
                 ribbon_type = RIBBON_TYPE;
             return err;
