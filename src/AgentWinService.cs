@@ -1,5 +1,4 @@
 using SC2;
-using static SC2.SmartComm2;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +26,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // DLLを呼び出す
             // Call DLL...
@@ -94,7 +92,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // この機能を持たない機種では、ここでエラーを返す
             // This function is only for SMART-81
@@ -102,7 +99,7 @@ namespace TelriRio
                 DeviceCtx.DeviceGroup != CSC2.SMART_DEVGROUP.GROUP_SMART81PLUS) {
                 console_msg = "This function is only for SMART-81";
                 func_result = "This function is only for SMART-81";
-                return 0x80000041;
+                return ErrorCode.SM_F_NOTSUPPORTYET;
             }
 
             // DLLを呼び出す
@@ -125,8 +122,7 @@ namespace TelriRio
                 { "remain", ex_ps.film.curr },      // Remaining    残量
                 { "grade", ex_ps.film.maker }       // film quality カードの品質
             };
-            var func_result_object = JsonSerializer.Serialize(retobj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(retobj);
             console_msg = "[ " + JoinJsonValues(retobj, ", ") + " ]";
             return ret;
         }
@@ -144,7 +140,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // DLLを呼び出す
             // Call DLL...
@@ -176,8 +171,7 @@ namespace TelriRio
                 { "laminator_code", device_id },    // laminator code ラミネータコード
                 { "film_code", film_id }            // film code      リボンコード
             };
-            var func_result_object = JsonSerializer.Serialize(retobj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(retobj);
             console_msg = "[ " + JoinJsonValues(retobj, ", ") + " ]";
             return ret;
         }
@@ -334,7 +328,7 @@ namespace TelriRio
             // Get supported function information
             ret = smart.GetDevParam2(slot_no, req_data, msg_id, ref recv_data);
             if (ret == Lib.DLS_SUCCESS) {
-                console_msg += $"OK\n";
+                console_msg += "OK\n";
             } else {
                 console_msg += $"failed 0x{ret:X8}\n";
                 return ret;
@@ -354,8 +348,7 @@ namespace TelriRio
                 { "dev_type", dev_type },   // デバイスの種類 Device Type
                 { "data", recdata_str }     // 受信データ     Receive Data
             };
-            var func_result_object = JsonSerializer.Serialize(retobj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(retobj);
             console_msg += "[" + JoinJsonValues(retobj, ", ") + " ]";
 
             return ret;
@@ -415,7 +408,7 @@ namespace TelriRio
             // Get supported function information
             ret = smart.GetDevParamSec(slot_no, req_data_n, msg_id, ref recv_data);
             if (ret == Lib.DLS_SUCCESS) {
-                console_msg += $"OK\n";
+                console_msg += "OK\n";
             } else {
                 console_msg += $"failed 0x{ret:X8}\n";
                 return ret;
@@ -435,8 +428,7 @@ namespace TelriRio
                 { "dev_type", dev_type },   // デバイスの種類 Device Type
                 { "data", recdata_str }     // 受信データ     Receive Data
             };
-            var func_result_object = JsonSerializer.Serialize(retobj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(retobj);
             console_msg += "[" + JoinJsonValues(retobj, ", ") + " ]";
 
             return ret;
@@ -475,7 +467,7 @@ namespace TelriRio
             if (!savepath.StartsWith(tempdir, StringComparison.OrdinalIgnoreCase) || savepath.Length <= tempdir.Length) {
                 console_msg = "failed : invalid file name";
                 ctx.ClientCtx.Accumulator.ResetReceivedData();
-                return 0x80000004; // 入力パラメータエラー
+                return ErrorCode.SM_F_INVALIDPARAM; // 入力パラメータエラー
             }
 
             // もし受け取ったデータが最大サイズを超える場合はバッファを初期化してエラーを返す
@@ -494,7 +486,7 @@ namespace TelriRio
             // Initialize Buffer
             string savedata = ctx.ClientCtx.Accumulator.GetReceivedData();
 
-            // z base64有効なパディングが追加されていない場合は適切なパディングを手動で追加
+            // base64有効なパディングが追加されていない場合は適切なパディングを手動で追加
             // There are two reasons for this.
             // The first is that the data may be corrupted when it travels through the network and the request body.
             // The second reason is that we assume that there may be unsaved data in the accumulator buffer, even if the transfer status is termination.
@@ -506,7 +498,7 @@ namespace TelriRio
                 // If the length is still not correct after adding padding, Return an error.
                 console_msg = "failed : invalid file data";
                 ctx.ClientCtx.Accumulator.ResetReceivedData();
-                return 0x80000004; // 入力パラメータエラー
+                return ErrorCode.SM_F_INVALIDPARAM; // 入力パラメータエラー
             }
 
             // Base64をデコードして、保存先に書き込み
@@ -516,7 +508,7 @@ namespace TelriRio
             } catch (FormatException) {
                 console_msg = "failed : invalid file data";
                 ctx.ClientCtx.Accumulator.ResetReceivedData();
-                return 0x80000004; // 入力パラメータエラー
+                return ErrorCode.SM_F_INVALIDPARAM; // 入力パラメータエラー
             }
 
             ctx.ClientCtx.Accumulator.ResetReceivedData();
@@ -538,7 +530,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
 
             // DLLを呼び出す
@@ -567,11 +558,10 @@ namespace TelriRio
                     0x1F,                           // 0x1F固定値
                     0x00                            // パティーング
                 };
-                int sndbuf_len = sndbuf.Length;
 
                 // コマンドを実行して返却コードを戻り値にセットする
                 WaitForDeviceReady(DeviceCtx.DeviceGroup, 100);
-                ret = smart.CmdSend(sndbuf, sndbuf_len);
+                ret = smart.CmdSend(sndbuf, sndbuf.Length);
                 if (ret != Lib.DLS_SUCCESS) {
                     console_msg = "failed : calibration command failed";
                     return ret;
@@ -617,7 +607,7 @@ namespace TelriRio
                         break;
                     default:
                         console_msg = "failed : this device is not supported";
-                        ret = 0x80000041;
+                        ret = ErrorCode.SM_F_NOTSUPPORTYET;
                         break;
                 }
 
@@ -684,11 +674,10 @@ namespace TelriRio
                         0x70,                       // 0x70固定値
                         target                      // スピンドルモータの駆動／停止 0x00：停止，0x01：時計回り，0x02：反時計回り
                     };
-                    byte[] spindle_spped = Lib.SplitShortToBytes(speed);
-                    sndbuf = sndbuf.Concat(spindle_spped).ToArray();
-                    int sndbuf_len = sndbuf.Length;
+                    byte[] spindle_speed = Lib.SplitShortToBytes(speed);
+                    sndbuf = sndbuf.Concat(spindle_speed).ToArray();
                     // コマンドを実行して返却コードを戻り値にセットする
-                    ret = smart.CmdSend(sndbuf, sndbuf_len);
+                    ret = smart.CmdSend(sndbuf, sndbuf.Length);
                     if (ret != Lib.DLS_SUCCESS) {
                         console_msg = "failed";
                         return ret;
@@ -742,7 +731,7 @@ namespace TelriRio
                 lock_move                   // スピンドルモータの駆動／停止 0x12：停止（アンロック方向）0x13：アンロック方向（340°）
             };
 
-            byte[] spindle_spped = Lib.SplitShortToBytes(speed);
+            byte[] spindle_speed = Lib.SplitShortToBytes(speed);
 
             switch (DeviceCtx.DeviceGroup) {
                 case CSC2.SMART_DEVGROUP.GROUP_SMART31:
@@ -760,7 +749,7 @@ namespace TelriRio
                 case CSC2.SMART_DEVGROUP.GROUP_SMART81:
                 case CSC2.SMART_DEVGROUP.GROUP_SMART81H:
                 case CSC2.SMART_DEVGROUP.GROUP_SMART81PLUS:
-                    sndbuf_la = sndbuf_la.Concat(new byte[] { 0x00, 0x00, 0x00, 0x00 }).Concat(spindle_spped).ToArray();
+                    sndbuf_la = sndbuf_la.Concat(new byte[] { 0x00, 0x00, 0x00, 0x00 }).Concat(spindle_speed).ToArray();
                     // コマンドを実行して返却コードを戻り値にセットする
                     ret = smart.CmdSend(sndbuf_la, sndbuf_la.Length);
                     if (ret != Lib.DLS_SUCCESS) {
@@ -862,7 +851,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
             int INTRUDE_MODE_CONFIG_ITEM_INDEX = 6;
             int current_config_value = 1;
 
@@ -915,7 +903,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // DLLを呼び出す
             // Call DLL...
@@ -947,8 +934,7 @@ namespace TelriRio
             // 各実行結果を出力用のデータに格納する
             // Store each execution result in the output data.
             JsonArray retobj = new JsonArray() { { custom_data_1 }, { custom_data_2 }, { custom_data_3 }, { custom_data_4 } };
-            var func_result_object = JsonSerializer.Serialize(retobj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(retobj);
 
             return ret;
         }
@@ -1005,7 +991,7 @@ namespace TelriRio
                 write_enable[2], buff3,
                 write_enable[3], buff4);
             if (ret != Lib.DLS_SUCCESS) {
-                if (DeviceCtx.DeviceGroup == CSC2.SMART_DEVGROUP.GROUP_SMART52 && ret == 0x8000000D) {
+                if (DeviceCtx.DeviceGroup == CSC2.SMART_DEVGROUP.GROUP_SMART52 && ret == ErrorCode.SM_F_WAITTIMEOUT) {
                     console_msg = "Timeout occured";
                     // SMART-52のみ、タイムアウトしていたとしても、書き込みは成功しているはず。
                     return Lib.DLS_SUCCESS;
@@ -1094,11 +1080,11 @@ namespace TelriRio
             // If the Net send interval is larger than the timeout period,
             // the NET transmission will result in a timeout, so the send interval is set to half of the timeout period.
             int rest_timeout = service_config.net_sdk_timeout;
-            int default_timeout = rest_timeout / 2;
+            int keepalive_interval = rest_timeout / 2;
 
             // Restのネット通信タイムアウトの半分の間隔でGetStatusのキュー送信を行うよう設定する
             // Configure the system to send GetStatus in the queue at an interval half of the Rest network communication timeout.
-            ctx.ClientCtx.NetKeepAlive.SetInterval(default_timeout);
+            ctx.ClientCtx.NetKeepAlive.SetInterval(keepalive_interval);
 
             // 常正常のため、関数の最後で終了
             return ret;
@@ -1120,7 +1106,6 @@ namespace TelriRio
             SC2.SmartComm2.SMART_SYSTEM_CONFIG_VER2_ALT system_config;
 
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // 引数を取り出す
             // Extract each argument.
@@ -1164,7 +1149,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // 引数を取り出す
             // Extract each argument.
@@ -1209,12 +1193,11 @@ namespace TelriRio
             SC2.SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT service_config;
 
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
                 console_msg = "failed : not allowed for usb connection";
-                return 0x80000307;
+                return AdditionalError.SM_F_NETGETSVCCFGERROR;
             }
             // 引数を取り出す
             // Extract each argument.
@@ -1258,12 +1241,11 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
                 console_msg = "failed : not allowed for usb connection";
-                return 0x80000308;
+                return AdditionalError.SM_F_NETSETSVCCFGERROR;
             }
             // 引数を取り出す
             // Extract each argument.
@@ -1308,7 +1290,6 @@ namespace TelriRio
             SC2.SmartComm2.SMART_OCP_CONFIG_VER3_ALT ocp_config;
 
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
@@ -1361,7 +1342,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
@@ -1412,7 +1392,6 @@ namespace TelriRio
             SC2.SmartComm2.SMART_CERTIFICATE_CONFIG cert_config;
 
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
@@ -1463,7 +1442,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
@@ -1515,7 +1493,6 @@ namespace TelriRio
             SC2.SmartComm2.SMART_SOTI_CONFIG_VER1 soti_config;
 
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
@@ -1569,7 +1546,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // 引数を取り出す
             // Extract each argument.
@@ -1618,7 +1594,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // 引数を取り出す
             // Extract each argument.
@@ -1629,7 +1604,7 @@ namespace TelriRio
             // USBは許可しません
             if (IsConnectType(ConnectOption.USB) || IsConnectType(ConnectOption.USBNET)) {
                 console_msg = "failed : not allowed for usb connection";
-                return 0x80000309;
+                return AdditionalError.SM_F_NETLISTUSERERROR;
             }
 
             string str_userlist = "";
@@ -1755,7 +1730,6 @@ namespace TelriRio
             ref string console_msg)
         {
             uint ret = Lib.DLS_SUCCESS;
-            int args_length = func_args.Count;
 
             // 引数を取り出す
             // Extract each argument.
@@ -1769,8 +1743,7 @@ namespace TelriRio
                     { "os", "os" },    // OS名称（Smart局ネットワーク機器）
                     { "fs", "fs" }     // FS名称（Smart局ネットワーク機器）
                 };
-                var ret_obj_cs_str = JsonSerializer.Serialize(ret_obj_cs);
-                func_result = ret_obj_cs_str;
+                func_result = JsonSerializer.Serialize(ret_obj_cs);
                 console_msg = "[ " + JoinJsonValues(ret_obj_cs, ", ") + " ]"; // 文字長整合
                 return ret;
             }
@@ -1801,8 +1774,7 @@ namespace TelriRio
                 { "os", os },           // OS名称（Smart局ネットワーク機器）
                 { "fs", fs }            // FS名称（Smart局ネットワーク機器）
             };
-            var func_result_object = JsonSerializer.Serialize(ret_obj);
-            func_result = func_result_object;
+            func_result = JsonSerializer.Serialize(ret_obj);
             console_msg = "[ " + JoinJsonValues(ret_obj, ", ") + " ]"; // 文字長整合
 
             return ret;
@@ -1907,7 +1879,7 @@ namespace TelriRio
 
             byte[] sndbuf2 = new byte[128]; // 新しい配列のサイズを計算
 
-            int index = 0;
+            int cmd_len = 0;
             Array.Copy(sndbuf, 0, sndbuf2, 0, sndbuf.Length); // バッファ[0～2]の内容をコピー
             Array.Copy(eNc_password, 0, sndbuf2, sndbuf.Length, eNc_password.Length); // eNc_passwordの値を連結
 
@@ -1915,7 +1887,7 @@ namespace TelriRio
             byte[] unlocktimeByte = Lib.SplitIntToBytes(unlockTime);
             Array.Copy(unlocktimeByte, 0, sndbuf2, sndbuf.Length + eNc_password.Length, unlocktimeByte.Length);
 
-            index = sndbuf.Length + eNc_password.Length + unlocktimeByte.Length;
+            cmd_len = sndbuf.Length + eNc_password.Length + unlocktimeByte.Length;
 
             ret = smart.ClearStatus();
             if (ret != Lib.DLS_SUCCESS) {
@@ -1923,7 +1895,7 @@ namespace TelriRio
                 return ret;
             }
 
-            ret = smart.CmdSend(sndbuf2, index);
+            ret = smart.CmdSend(sndbuf2, cmd_len);
 
             if (ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Send Command failed";
@@ -1935,13 +1907,13 @@ namespace TelriRio
                 System.Threading.Thread.Sleep(100);
 
                 // 完了待ち開始
-                System.DateTime startTime = DateTime.UtcNow; // 開始時刻を取得
+                DateTime startTime = DateTime.UtcNow; // 開始時刻を取得
                 int timeOutMs = 5000;                    // タイムアウトを5秒に設定
 
                 while (ret == Lib.DLS_SUCCESS) { // 動作完了まで待機
                     System.Threading.Thread.Sleep(50);
                     if ((DateTime.UtcNow - startTime) >= TimeSpan.FromMilliseconds(timeOutMs)) {
-                        ret = 0x8000000D; // フラグをタイムアウトに変更
+                        ret = ErrorCode.SM_F_WAITTIMEOUT; // フラグをタイムアウトに変更
                         break;
                     }
 
@@ -1972,7 +1944,7 @@ namespace TelriRio
         }
 
         /// <summary>
-        /// ICリーダーの電源を入れ、ICカードを挿入し、ACTを取得する
+        /// ICリーダーの電源を入れ、ICカードを挿入し、ATRを取得する
         /// </summary>
         /// <param name="func_args">入力パラメータ</param>
         /// <param name="func_result">出力結果を入れるバッファ</param>
@@ -2005,11 +1977,11 @@ namespace TelriRio
                 string ic_id = "";
                 ret = ICInitProcess(mode, ref ic_id);
 
-                // ACTの取得
+                // ATRの取得
                 if (ret == Lib.DLS_SUCCESS) {
-                    byte[] ic_act = new byte[64];
-                    ret = ICContactProcess(mode, ref ic_act);
-                    device_session.SetCardAtr(ic_act);
+                    byte[] ic_atr = new byte[64];
+                    ret = ICContactProcess(mode, ref ic_atr);
+                    device_session.SetCardAtr(ic_atr);
                 }
 
                 // 正常の時はリトライ無し

@@ -1,10 +1,7 @@
-using TelriRio;
 using SC2;
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -38,7 +35,6 @@ namespace TelriRio
         {
             if (node == null) return 0;
 
-            // Handle JsonValue using pattern matching instead of 'as'
             if (node is JsonValue jsonValue)
             {
                 if (jsonValue.TryGetValue<int>(out var intValue))
@@ -424,7 +420,6 @@ namespace TelriRio
         /// </summary>
         private static byte[] ReadByteArray(JsonNode node, int size)
         {
-            // Use 'is' pattern matching instead of 'as' to avoid nullability mismatch
             if (node is JsonValue val)
             {
                 if (val.TryGetValue<string>(out var str) && !string.IsNullOrEmpty(str))
@@ -458,10 +453,10 @@ namespace TelriRio
         /// </summary>
         private static void WriteBoolAsNumber(Utf8JsonWriter writer, string name, int data, bool input_default = false)
         {
-            int temp = input_default ? 1 : 0;
+            int value = input_default ? 1 : 0;
             if (data == 1 || data == 0)
-                temp = data;
-            writer.WriteNumber(name, temp);
+                value = data;
+            writer.WriteNumber(name, value);
         }
 
         /// <summary>
@@ -472,7 +467,7 @@ namespace TelriRio
         {
             writer.WriteStartArray(name);
             foreach (var b in data ?? Array.Empty<byte>())
-                writer.WriteNumberValue((int)b);
+                writer.WriteNumberValue(b);
             writer.WriteEndArray();
         }
 
@@ -489,7 +484,7 @@ namespace TelriRio
             try
             {
                 // 1. Decode assuming UTF-8 (covers English and special symbols)
-                bool throwOnInvalid = true; // 改為 true 讓解碼出錯時觸發 catch
+                bool throwOnInvalid = true;
                 // With throwOnInvalid set, any malformed sequence throws. The catch below then
                 // writes "" instead of replacement characters. Non-ASCII text that decodes
                 // correctly is still dropped by the filter.
@@ -611,14 +606,14 @@ namespace TelriRio
                 writer.WriteNumber("n", value.n);
                 writer.WriteStartArray("item");
 
-                foreach (var i in value.item)
+                foreach (var item in value.item)
                 {
                     writer.WriteStartObject();
-                    writer.WriteString("name", i.name);
-                    writer.WriteString("id", i.id);
-                    writer.WriteString("dev", i.dev);
-                    writer.WriteString("desc", i.desc);
-                    writer.WriteNumber("pid", i.pid);
+                    writer.WriteString("name", item.name);
+                    writer.WriteString("id", item.id);
+                    writer.WriteString("dev", item.dev);
+                    writer.WriteString("desc", item.desc);
+                    writer.WriteNumber("pid", item.pid);
                     writer.WriteEndObject();
                 }
 
@@ -673,7 +668,7 @@ namespace TelriRio
                 var wifi_gw = ReadByteArray(root[10], 4);
                 var wifi_b_enterprise = ReadBoolAsInt(root[11]);
                 var wifi_user = ReadByteArray(root[12], 16);
-                var eth_b_enterprise = ReadBoolAsInt(root[13]); ;
+                var eth_b_enterprise = ReadBoolAsInt(root[13]);
                 var eth_user = ReadByteArray(root[14], 16);
                 var eth_password = ReadByteArray(root[15], 32);
 
@@ -1428,9 +1423,9 @@ namespace TelriRio
                 // Writes every entry in service. After a Read this is exactly two, but a value
                 // built elsewhere may hold a different count.
                 writer.WriteStartArray("service");
-                foreach (var i in value.service)
+                foreach (var service in value.service)
                 {
-                    WriteCertService(writer, i);
+                    WriteCertService(writer, service);
                 }
 
                 writer.WriteEndArray();

@@ -184,7 +184,7 @@ namespace TelriRio
             else
             {
                 payload.console_msg = payload.func_name + " is not supported by the agent";
-                ret = 0x80000041u;
+                ret = ErrorCode.SM_F_NOTSUPPORTYET;
                 return ret;
             }
         }

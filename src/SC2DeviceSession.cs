@@ -1,4 +1,3 @@
-using SC2;
 using System;
 
 namespace TelriRio

@@ -1,9 +1,7 @@
 using System.Text;
-using System.Text.Json.Nodes;
 
 namespace TelriRio
 {
-    // ----- Router classes -----
     internal class SmartComm2Router : SC2CoreRouter, IPreviewProvider, IExportMap
     {
         readonly SmartComm2Service smart2_service;

@@ -20,7 +20,7 @@ namespace TelriRio
 			Bitmap[] bitmaps = new Bitmap[2];
 			// One variable is reused for both sides, so each bitmap must be stored in the array
 			// before the next GetPreviewBitmap call overwrites it.
-			Bitmap? bitmap = null;
+			Bitmap bitmap = null;
 
 			switch (DeviceCtx.DeviceGroup)
 			{
@@ -168,7 +168,7 @@ namespace TelriRio
 			string model_name = "SMART-81";
 			int open_type = (int)DEIVCECONNECTION.AUTO_OPEN;
 
-			int ignore_device_change = (int)DEVICE_CHANGE_ACTION.IGNORE;
+			int device_change_action = (int)DEVICE_CHANGE_ACTION.IGNORE;
 
 			if (argc > 0 && (func_args[0] != null))
 			{
@@ -182,7 +182,7 @@ namespace TelriRio
 
 			if (argc > 2 && (func_args[2] != null))
 			{
-				ignore_device_change = (int)func_args[2];
+				device_change_action = (int)func_args[2];
 			}
 
 			err_code = 0;
@@ -205,13 +205,13 @@ namespace TelriRio
 			PRINTERITEM target_device;
 			// GetTargetDevice runs in every case; its result is used even when nothing matched
 			// unless the caller asked for RETURN_ERROR.
-			var is_found = GetTargetDevice($"{model_name}", open_type, out target_device, ref console_msg);
+			var is_found = GetTargetDevice(model_name, open_type, out target_device, ref console_msg);
 			DeviceCtx.DeviceDescription = target_device.desc;
 			DeviceCtx.Pid = target_device.pid;
 			DeviceCtx.DeviceGroup = smart.GetDeviceGroup(target_device.pid);
 			// Only RETURN_ERROR turns a missing match into an error; with IGNORE the method goes
 			// on and opens whatever GetTargetDevice returned.
-			if (ignore_device_change == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
+			if (device_change_action == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
 			{
 				if (!is_found)
 				{
@@ -247,7 +247,7 @@ namespace TelriRio
 			// A USB device with is_bridge set counts as USBNET; any other dev_type counts as NET.
 			if (target_info.std.dev_type == (int)DEVTYPE.DEVTYPE_USB) //0x01
 			{
-				if (target_info.std.usb.is_bridge == true) // wired bridge
+				if (target_info.std.usb.is_bridge) // wired bridge
 				{
 					option = ConnectOption.USBNET;
 					conn_type = "USBNET";
@@ -295,7 +295,7 @@ namespace TelriRio
 			int open_type = (int)DEIVCECONNECTION.USB;
 			int dcm_usb = (int)DCM_USB.DCM_USB_POLLING_LIST;
 
-			int ignore_device_change = (int)DEVICE_CHANGE_ACTION.IGNORE;
+			int device_change_action = (int)DEVICE_CHANGE_ACTION.IGNORE;
 
 			if (argc > 0 && (func_args[0] != null))
 			{
@@ -314,7 +314,7 @@ namespace TelriRio
 
 			if (argc > 3 && (func_args[3] != null))
 			{
-				ignore_device_change = (int)func_args[3];
+				device_change_action = (int)func_args[3];
 			}
 
 			err_code = 0;
@@ -333,11 +333,11 @@ namespace TelriRio
 
 			// prepare target device info,
 			PRINTERITEM target_device;
-			var is_found = GetTargetDevice($"{model_name}", dcm_usb, out target_device, ref console_msg);
+			var is_found = GetTargetDevice(model_name, dcm_usb, out target_device, ref console_msg);
 			DeviceCtx.DeviceDescription = target_device.desc;
 			DeviceCtx.Pid = target_device.pid;
 			DeviceCtx.DeviceGroup = smart.GetDeviceGroup(target_device.pid);
-			if (ignore_device_change == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
+			if (device_change_action == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
 			{
 				if (!is_found)
 				{
@@ -367,7 +367,7 @@ namespace TelriRio
 			ConnectOption option = ConnectOption.NONE;
 			if (target_info.std.dev_type == (int)DEVTYPE.DEVTYPE_USB) //0x01
 			{
-				if (target_info.std.usb.is_bridge == true) // wired bridge
+				if (target_info.std.usb.is_bridge) // wired bridge
 				{
 					option = ConnectOption.USBNET;
 				}
@@ -411,7 +411,7 @@ namespace TelriRio
 			int open_type = (int)DEIVCECONNECTION.USB;
 			int dcm_usb = (int)DCM_USB.DCM_USB_POLLING_LIST;
 
-			int ignore_device_change = (int)DEVICE_CHANGE_ACTION.IGNORE;
+			int device_change_action = (int)DEVICE_CHANGE_ACTION.IGNORE;
 
 			if (argc > 0 && (func_args[0] != null))
 			{
@@ -430,7 +430,7 @@ namespace TelriRio
 
 			if (argc > 3 && (func_args[3] != null))
 			{
-				ignore_device_change = (int)func_args[3];
+				device_change_action = (int)func_args[3];
 			}
 
 			err_code = 0;
@@ -449,11 +449,11 @@ namespace TelriRio
 
 			// prepare target device info,
 			PRINTERITEM target_device;
-			var is_found = GetTargetDevice($"{model_name}", dcm_usb, out target_device, ref console_msg);
+			var is_found = GetTargetDevice(model_name, dcm_usb, out target_device, ref console_msg);
 			DeviceCtx.DeviceDescription = target_device.desc;
 			DeviceCtx.Pid = target_device.pid;
 			DeviceCtx.DeviceGroup = smart.GetDeviceGroup(target_device.pid);
-			if (ignore_device_change == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
+			if (device_change_action == (int)DEVICE_CHANGE_ACTION.RETURN_ERROR)
 			{
 				if (!is_found)
 				{
@@ -483,7 +483,7 @@ namespace TelriRio
 			ConnectOption option = ConnectOption.NONE;
 			if (target_info.std.dev_type == (int)DEVTYPE.DEVTYPE_USB) //0x01
 			{
-				if (target_info.std.usb.is_bridge == true) // wired bridge
+				if (target_info.std.usb.is_bridge) // wired bridge
 				{
 					option = ConnectOption.USBNET;
 				}
@@ -516,7 +516,6 @@ namespace TelriRio
 		public uint Fan1Off(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
 		{
 			uint err_code = 0;
-			int argc = func_args.Count;
 
 			byte[] boData =
 			{
@@ -527,15 +526,13 @@ namespace TelriRio
 				0x00, // 00 reserved
 			};
 
-			int dsize = boData.Length;
-
-			err_code = smart.CmdSend(boData, dsize);
+						err_code = smart.CmdSend(boData, boData.Length);
 
 			if (err_code == (uint)RESULT.RESULT_SUCCESS)
 			{
 				// The message is appended, not replaced, so text from earlier calls stays in front
 				// of it.
-				console_msg += $"OK\n";
+				console_msg += "OK\n";
 			}
 			else
 			{
@@ -550,7 +547,6 @@ namespace TelriRio
 		public uint Fan2Off(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
 		{
 			uint err_code = 0;
-			int argc = func_args.Count;
 
 			byte[] boData =
 			{
@@ -560,13 +556,11 @@ namespace TelriRio
 				0x00, // 00 for off
 				0x00, // 00 reserved
 			};
-			int dsize = boData.Length;
-
-			err_code = smart.CmdSend(boData, dsize);
+						err_code = smart.CmdSend(boData, boData.Length);
 
 			if (err_code == (uint)RESULT.RESULT_SUCCESS)
 			{
-				console_msg += $"OK\n";
+				console_msg += "OK\n";
 			}
 			else
 			{

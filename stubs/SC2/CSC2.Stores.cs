@@ -130,12 +130,12 @@ namespace SC2
 
         // ---- raw commands and firmware ----
 
-        public uint CmdSend(byte[] boData, int dsize)
+        public uint CmdSend(byte[] data, int length)
         {
             uint r = Need();
             if (r != OK) return r;
-            if (boData == null || dsize <= 0 || dsize > boData.Length) return E_INVALID;
-            lock (S) S.Sent.Add(boData.Take(dsize).ToArray());
+            if (data == null || length <= 0 || length > data.Length) return E_INVALID;
+            lock (S) S.Sent.Add(data.Take(length).ToArray());
             return OK;
         }
 

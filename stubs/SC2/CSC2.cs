@@ -93,14 +93,14 @@ namespace SC2
             return OK;
         }
 
-        public uint GetDeviceInfo(ref SmartComm2.SMART_PRINTER_INFO tmpPrinterInfo, string devdesc)
+        public uint GetDeviceInfo(ref SmartComm2.SMART_PRINTER_INFO printerInfo, string devdesc)
         {
             if (!IsOurs(devdesc)) return E_NO_DEVICE;
-            tmpPrinterInfo.std.name = devdesc;
-            tmpPrinterInfo.std.id = "SIM81-0001";
-            tmpPrinterInfo.std.pid = DevicePid;
-            tmpPrinterInfo.opt.ic1 = IcReaderName;
-            tmpPrinterInfo.opt.rf1 = RfReaderName;
+            printerInfo.std.name = devdesc;
+            printerInfo.std.id = "SIM81-0001";
+            printerInfo.std.pid = DevicePid;
+            printerInfo.opt.ic1 = IcReaderName;
+            printerInfo.opt.rf1 = RfReaderName;
             return OK;
         }
 
@@ -389,19 +389,19 @@ namespace SC2
             return r;
         }
 
-        public uint GetConfig(int INTRUDE_MODE_CONFIG_ITEM_INDEX, ref int current_config_value)
+        public uint GetConfig(int item, ref int value)
         {
             uint r = Need();
             if (r != OK) return r;
-            lock (P) P.Config.TryGetValue(INTRUDE_MODE_CONFIG_ITEM_INDEX, out current_config_value);
+            lock (P) P.Config.TryGetValue(item, out value);
             return OK;
         }
 
         /// <summary>Stores a config item: the first argument is the item key, the second its value.</summary>
-        public uint SetConfig(int DoEjectMode, int PrintTO)
+        public uint SetConfig(int item, int value)
         {
             uint r = Need();
-            if (r == OK) lock (P) P.Config[DoEjectMode] = PrintTO;
+            if (r == OK) lock (P) P.Config[item] = value;
             return r;
         }
 
