@@ -1,7 +1,3 @@
-using TelriRio.Infrastructure;
-using System.Text.Json;
-using System.Text.Json.Nodes;
-
 namespace TelriRio.Mcp;
 
 /// <summary>

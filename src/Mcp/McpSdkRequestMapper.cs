@@ -79,7 +79,7 @@ namespace TelriRio.Mcp
 
             // Every mapped request is a single chunk, with Index 1 and Total 1, so the handler's
             // default progress seed is "1".
-            SdkRequestEnvelope request = new SdkRequestEnvelope(
+            SdkRequestEnvelope envelope = new SdkRequestEnvelope(
                 "smart",
                 requestId,
                 1,
@@ -92,7 +92,7 @@ namespace TelriRio.Mcp
                         CloneArguments(arguments))
                 });
 
-            return new McpSdkRequest(tool, request);
+            return new McpSdkRequest(tool, envelope);
         }
 
         public string GetToolName(string toolName)

@@ -245,7 +245,7 @@ public sealed class McpToolCallHandler
                     continue;
                 }
 
-                if ((uint)(field.GetValue(null) ?? 0) != errorCode)
+                if ((uint)field.GetValue(null) != errorCode)
                 {
                     continue;
                 }

@@ -331,9 +331,9 @@ namespace TelriRio.Mcp
             Protocol.SdkRequestEnvelope[] envelopes = BuildDrawImageEnvelopes(request.NumericRequestId, sdkFunction, arguments, usesDrawImage2Arguments ? 8 : 6, usesDrawImage2Arguments);
             // The tool definition reports the function of the first envelope. This is the compat
             // function whenever the image was split into chunks.
-            string targetToolName = envelopes[0].Functions[0].Name;
+            string firstFunctionName = envelopes[0].Functions[0].Name;
             return new McpSdkRequest(
-                new McpToolDefinition(request.ToolName, targetToolName, McpSdkEndpoint.Smart, McpToolSafety.NoConfirmation, true, string.Empty),
+                new McpToolDefinition(request.ToolName, firstFunctionName, McpSdkEndpoint.Smart, McpToolSafety.NoConfirmation, true, string.Empty),
                 envelopes);
         }
 
@@ -855,7 +855,7 @@ namespace TelriRio.Mcp
             topLevelSteps.Add(JsonNode.Parse(summary.ToJsonString()));
             scopedSteps.Add(summary);
 
-            int functionIndex = 0;
+            int resultCount = 0;
             foreach (Protocol.SdkFunctionResult result in sdkResponse.Results)
             {
                 // Results are renumbered from the combined count so that function ids stay unique
@@ -866,13 +866,13 @@ namespace TelriRio.Mcp
                     result.FunctionName,
                     result.Data,
                     result.ErrorCode));
-                functionIndex++;
+                resultCount++;
             }
 
             // A step that returned no results still gets one synthetic result, named after the
             // requested function, with error code 0 on success or 1 on failure. This keeps every
             // step visible to CreateWorkflowMessage and the response mapper.
-            if (functionIndex == 0)
+            if (resultCount == 0)
             {
                 combined.AddResult(new Protocol.SdkFunctionResult(
                     "func" + combined.Results.Count,
@@ -1381,7 +1381,7 @@ namespace TelriRio.Mcp
                 { "msg", sdkResponse.Message }
             });
 
-            int functionIndex = 0;
+            int resultCount = 0;
             foreach (Protocol.SdkFunctionResult result in sdkResponse.Results)
             {
                 // Ids are reassigned as "func" plus the running count, because every step's own
@@ -1392,12 +1392,12 @@ namespace TelriRio.Mcp
                     result.FunctionName,
                     result.Data,
                     result.ErrorCode));
-                functionIndex++;
+                resultCount++;
             }
 
             // A step with no results still adds one synthetic entry. Without it, a silent failure
             // would leave no trace in the combined response and the message would report success.
-            if (functionIndex == 0)
+            if (resultCount == 0)
             {
                 combined.AddResult(new Protocol.SdkFunctionResult(
                     "func" + combined.Results.Count,
