@@ -1,7 +1,3 @@
-using System.Runtime.Loader;
-using System.Windows;
-using System.Windows.Threading;
-
 namespace TelriRio
 {
     /// <summary>

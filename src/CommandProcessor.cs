@@ -1,15 +1,5 @@
-using SC2;
 using System;
-using System.Drawing.Imaging; // ImageFormat
-using System.Net.WebSockets;
-using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Controls;
-using static SC2.SmartComm2;
-using static SC2.CSC2;
-using static System.Collections.Specialized.BitVector32;
 
 namespace TelriRio
 {
@@ -20,19 +10,19 @@ namespace TelriRio
         /// Stays null when built through the constructors without a window, so the ShowPreview
         /// branch needs one of the window-taking constructors.
         /// </summary>
-        private readonly MainWindow m;
+        private readonly MainWindow mainWindow;
         private readonly CommandContext ctx;
         private readonly IRouterFactory routerFactory;
         private NetKeepAliveTimer netKeepAlive;
 
-        public CommandProcessor(MainWindow _m, CommandContext _ctx)
-            : this(_m, _ctx, new DefaultRouterFactory())
+        public CommandProcessor(MainWindow mainWindow, CommandContext _ctx)
+            : this(mainWindow, _ctx, new DefaultRouterFactory())
         {
         }
 
-        public CommandProcessor(MainWindow _m, CommandContext _ctx, IRouterFactory routerFactory)
+        public CommandProcessor(MainWindow mainWindow, CommandContext _ctx, IRouterFactory routerFactory)
         {
-            this.m = _m;
+            this.mainWindow = mainWindow;
             this.ctx = _ctx;
             this.routerFactory = routerFactory;
         }
@@ -84,7 +74,7 @@ namespace TelriRio
                     // func_result is filled from the provider and passed to the window; it is not
                     // copied back into payload.func_result.
                     var bms = preview_provider.GetPreviewBitmaps(ref func_result);
-                    m.ShowPreview(bms, func_result);
+                    mainWindow.ShowPreview(bms, func_result);
                 }
                 else if (task_name.Equals("ExportCommandMap") && router is IExportMap export_map)
                 {
@@ -96,7 +86,7 @@ namespace TelriRio
                 }
 
                 // ── [NET 連線維持] decision 委派給 NetKeepAlivePolicy ──
-                // isNet 採用「SC、SC3 均判定」既有邏輯：SC 用 ConnectionType；SC3 用 GetConnType()==3（SMART_CONN.NET）
+                // isNet 採用「SC、SC70 均判定」既有邏輯：SC 用 ConnectionType；SC70 用 GetConnType()==3（ConnectOption.NET）
                 var device_ctx = ctx.ClientCtx.CurrentSc2DeviceSession?.Device;
                 // Only an SC2 session whose device uses ConnectOption.NET counts as networked; no
                 // session means no keep-alive change.
@@ -104,8 +94,8 @@ namespace TelriRio
                 netKeepAlive = ctx.ClientCtx.NetKeepAlive;
                 // Start is returned for any OpenDevice, even when u32_res_code is non-zero, so a
                 // failed open on a NET device still starts polling.
-                var nka_open_success = NetKeepAlivePolicy.Decide(is_net, task_name, u32_res_code, netKeepAlive != null);
-                if (nka_open_success == NetKeepAliveAction.Start)
+                var keep_alive_action = NetKeepAlivePolicy.Decide(is_net, task_name, u32_res_code, netKeepAlive != null);
+                if (keep_alive_action == NetKeepAliveAction.Start)
                 {
                     // A fresh timer replaces any previous one; the old one was already stopped
                     // above when the command was OpenDevice.
@@ -113,7 +103,7 @@ namespace TelriRio
                     ctx.ClientCtx.NetKeepAlive = netKeepAlive;
                     netKeepAlive.Start();
                 }
-                else if (nka_open_success == NetKeepAliveAction.Stop)
+                else if (keep_alive_action == NetKeepAliveAction.Stop)
                 {
                     netKeepAlive?.Stop();
                     ctx.ClientCtx.NetKeepAlive = null;
@@ -151,7 +141,7 @@ namespace TelriRio
                 if (task_name.Equals("ShowPreview") && router is IPreviewProvider preview_provider)
                 {
                     var bms = preview_provider.GetPreviewBitmaps(ref func_result);
-                    m.ShowPreview(bms, func_result);
+                    mainWindow.ShowPreview(bms, func_result);
                 }
                 else
                 {
@@ -159,19 +149,19 @@ namespace TelriRio
                 }
 
                 // ── [NET 連線維持] decision 委派給 NetKeepAlivePolicy ──
-                // isNet 採用「SC、SC3 均判定」既有邏輯：SC 用 ConnectionType；SC3 用 GetConnType()==3（SMART_CONN.NET）
-                var isNet = ctx.ClientCtx.CurrentService70.GetConnType() == 3;
+                // isNet 採用「SC、SC70 均判定」既有邏輯：SC 用 ConnectionType；SC70 用 GetConnType()==3（ConnectOption.NET）
+                var isNet = ctx.ClientCtx.CurrentService70.GetConnType() == (uint)ConnectOption.NET;
                 // Unlike Dispatch, CurrentService70 is dereferenced without a null check, so it
                 // must be set before any call.
                 netKeepAlive = ctx.ClientCtx.NetKeepAlive;
-                var nka_open_success = NetKeepAlivePolicy.Decide(isNet, task_name, u32_res_code, netKeepAlive != null);
-                if (nka_open_success == NetKeepAliveAction.Start)
+                var keep_alive_action = NetKeepAlivePolicy.Decide(isNet, task_name, u32_res_code, netKeepAlive != null);
+                if (keep_alive_action == NetKeepAliveAction.Start)
                 {
                     netKeepAlive = new NetKeepAliveTimer(() => ctx.ClientCtx.CurrentService70?.GetStatus(), ctx.ClientCtx.PrinterCommandSync);
                     ctx.ClientCtx.NetKeepAlive = netKeepAlive;
                     netKeepAlive.Start();
                 }
-                else if (nka_open_success == NetKeepAliveAction.Stop)
+                else if (keep_alive_action == NetKeepAliveAction.Stop)
                 {
                     netKeepAlive?.Stop();
                     ctx.ClientCtx.NetKeepAlive = null;

@@ -8,8 +8,9 @@ namespace TelriRio
     public interface IPreviewProvider
     {
         /// <summary>
-        /// Returns null on failure and writes the reason into console_error. The caller owns the
-        /// returned bitmaps and should dispose them.
+        /// Returns the front and back bitmaps; a page that could not be read leaves its slot null and
+        /// writes the reason into console_error. The caller owns the returned bitmaps and should
+        /// dispose them.
         /// </summary>
         Bitmap[]? GetPreviewBitmaps(ref string console_error);
     }

@@ -16,12 +16,12 @@ namespace TelriRio
                 throw new ArgumentException($"Input value count ({parts.Length}) exceeds target length ({length}).");
 
             var bytes = new byte[length];
-            int jj = 0;
+            int index = 0;
 
-            foreach (var p in parts) {
+            foreach (var part in parts) {
                 int iVal;
                 try {
-                    iVal = int.Parse(p);
+                    iVal = int.Parse(part);
                 }
                 catch (Exception ex) {
                     throw new FormatException(
@@ -29,8 +29,8 @@ namespace TelriRio
                 }
 
                 // The cast keeps only the low 8 bits, so 256 becomes 0 and -1 becomes 255.
-                bytes[jj] = (byte)iVal;
-                jj++;
+                bytes[index] = (byte)iVal;
+                index++;
             }
 
             return bytes;

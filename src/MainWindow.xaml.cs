@@ -9,12 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 
-using Bitmap = System.Drawing.Bitmap;
 using Image = System.Windows.Controls.Image;
-using ComboBox = System.Windows.Controls.ComboBox;
-using TelriRio.Properties;
 
 namespace TelriRio
 {
@@ -41,12 +37,9 @@ namespace TelriRio
         {
             InitializeComponent();
 
-            appTitle = "TelriRio v";
-            iniFile = "TelriRio.ini";
             appTitle = "SMART Agent v";
             iniFile = "SMART_Agent.ini";
 
-            Title = appTitle;
             Title = appTitle + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             websocketPortTextBox = FindName("websocket_port") as TextBox;
@@ -80,7 +73,7 @@ namespace TelriRio
                 return;
             }
 
-            websocketPortTextBox.Text = ini["settings"]["websocket_port"].ToString();
+            websocketPortTextBox.Text = ini["settings"]["websocket_port"];
 
             onConfigLoad = false;
         }
@@ -135,13 +128,11 @@ namespace TelriRio
             if (previewImageFront == null)
                 return;
 
-#pragma warning disable WPF0001
             if (!previewImageFront.Dispatcher.CheckAccess())
             {
                 previewImageFront.Dispatcher.Invoke(() => { this.ShowPreview(previewBmps, console_error); });
                 return;
             }
-#pragma warning restore WPF0001
 
             previewImageFront.Source = ConvertImage(previewBmps[0]);
             previewImageBack.Source = ConvertImage(previewBmps[1]);
@@ -160,13 +151,11 @@ namespace TelriRio
             if (previewImageFront == null)
                 return;
 
-#pragma warning disable WPF0001
             if (!previewImageFront.Dispatcher.CheckAccess())
             {
                 previewImageFront.Dispatcher.Invoke(() => { this.Show70Preview(printer_service); });
                 return;
             }
-#pragma warning restore WPF0001
 
             string strErrorMsg = "";
             var print_side = printer_service.GetPrintSide();
@@ -220,20 +209,16 @@ namespace TelriRio
 
         public void LogMsg(String msg, bool silentmode = false)
         {
-#if true
             if (silentmode)
                 return;
-#endif
             if (listBoxLog == null)
                 return;
 
-#pragma warning disable WPF0001
             if (!listBoxLog.Dispatcher.CheckAccess())
             {
                 listBoxLog.Dispatcher.Invoke(() => { this.LogMsg(msg); });
                 return;
             }
-#pragma warning restore WPF0001
 
             int index = listBoxLog.Items.Add(msg);
             listBoxLog.SelectedIndex = index;
@@ -248,13 +233,11 @@ namespace TelriRio
             if (listBoxLog == null)
                 return;
 
-#pragma warning disable WPF0001
             if (!listBoxLog.Dispatcher.CheckAccess())
             {
                 listBoxLog.Dispatcher.Invoke(() => { this.LogMsgClear(sender, e); });
                 return;
             }
-#pragma warning restore WPF0001
 
             listBoxLog.Items.Clear();
         }
@@ -264,13 +247,11 @@ namespace TelriRio
             if (listBoxLog == null)
                 return;
 
-#pragma warning disable WPF0001
             if (!listBoxLog.Dispatcher.CheckAccess())
             {
                 listBoxLog.Dispatcher.Invoke(() => { this.OpenDirectory(sender, e); });
                 return;
             }
-#pragma warning restore WPF0001
 
             LogMsg(this.directoryPath);
             Process.Start("explorer.exe", this.directoryPath);

@@ -4,7 +4,7 @@ using Timer = System.Threading.Timer;
 namespace TelriRio
 {
     /// <summary>
-    /// Runs a short callback every _timeout milliseconds until stopped; once Stop runs the timer is
+    /// Runs a short callback every _intervalMs milliseconds until stopped; once Stop runs the timer is
     /// disposed and Start has no effect.
     /// </summary>
     public class NetKeepAliveTimer
@@ -15,7 +15,7 @@ namespace TelriRio
         /// <summary>
         /// Defaults to 300000 ms, five minutes, until Start(int) or SetInterval changes it.
         /// </summary>
-        private int _timeout = 300000;
+        private int _intervalMs = 300000;
 
         bool _isActive;
         /// <summary>
@@ -47,21 +47,21 @@ namespace TelriRio
         /// <summary>
         /// The lock is re-entered by Start(), which is allowed because C# monitors are reentrant.
         /// </summary>
-        public void Start(int miliSec)
+        public void Start(int milliseconds)
         {
             lock (_syncRoot)
             {
-                _timeout = miliSec;
+                _intervalMs = milliseconds;
                 Start();
             }
         }
-        public void SetInterval(int miliSec)
+        public void SetInterval(int milliseconds)
         {
             lock (_syncRoot)
             {
                 // Ignored while inactive so that setting an interval never starts the timer.
-                if (!_isActive || _timeout == miliSec) return;
-                _timeout = miliSec;
+                if (!_isActive || _intervalMs == milliseconds) return;
+                _intervalMs = milliseconds;
                 ResetTimeout(); // 실행 중이면 바로 반영
             }
         }
@@ -77,7 +77,7 @@ namespace TelriRio
         void ResetTimeout()
         {
             // Due time and period are equal, so every change restarts the full interval from now.
-            _timer.Change(_timeout, _timeout);
+            _timer.Change(_intervalMs, _intervalMs);
         }
         private void OnTimer()
         {

@@ -1,5 +1,3 @@
-#define TRACE
-
 namespace TelriRio
 {
     internal static class Program

@@ -5,10 +5,10 @@ namespace TelriRio
     internal sealed class Smart70LegacyCompatibility
     {
         private const string Smart70Path = "/SmartPrinterWebSDK/Smart70";
-        private readonly MainWindow m;
+        private readonly MainWindow mainWindow;
         public Smart70LegacyCompatibility(MainWindow mainWindow)
         {
-            m = mainWindow;
+            this.mainWindow = mainWindow;
             Route = new WebSocketRoute(ExecuteSdkRequest, CloseDeviceConnection);
         }
         public WebSocketRoute Route { get; }
@@ -24,15 +24,15 @@ namespace TelriRio
             return processor.Process(
                 message,
                 connection.ClientContext.Accumulator,
-                (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                (logMessage, silentMode) => mainWindow.LogMsg(logMessage, silentMode),
                 initialFunctionResult,
                 (function, currentResult, consoleMessage) =>
                 {
                     var websocketSender = new WebSocketClientSender(connection);
                     var runner = new SdkWebSocketCommandRunner(
-                        new CommandProcessor(m, new CommandContext(connection.ClientContext, websocketSender)),
+                        new CommandProcessor(mainWindow, new CommandContext(connection.ClientContext, websocketSender)),
                         () => connection.ClientContext.Accumulator.IsSilentMode,
-                        (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                        (logMessage, silentMode) => mainWindow.LogMsg(logMessage, silentMode),
                         () =>
                         {
                             lock (connection.ClientContext.PrinterCommandSync)

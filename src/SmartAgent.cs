@@ -1,12 +1,10 @@
 using System;
-using System.Runtime.InteropServices;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace TelriRio
 {
     // =========================================================================
-    // 2.3 Service commands
+    // Service commands
     // All return a uint status. Out params via ref/out.
     // =========================================================================
     public static class ServiceCall

@@ -6,7 +6,7 @@ namespace TelriRio
     public class SmartWebSocket
     {
         private const string SmartPrinterPath = "/SmartPrinterWebSDK";
-        private readonly MainWindow m;
+        private readonly MainWindow mainWindow;
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
         private readonly HttpListener listener;
         private readonly WebSocketConnectionRunner connectionRunner;
@@ -14,17 +14,17 @@ namespace TelriRio
         private readonly Smart70LegacyCompatibility smart70LegacyCompatibility;
         private long nextConnectionId;
 
-        public SmartWebSocket(MainWindow mainwin, string websocketPortStr)
+        public SmartWebSocket(MainWindow mainWindow, string websocketPortStr)
         {
-            m = mainwin;
-            connectionRunner = new WebSocketConnectionRunner(message => m.LogMsg(message, false));
-            smart70LegacyCompatibility = new Smart70LegacyCompatibility(m);
+            this.mainWindow = mainWindow;
+            connectionRunner = new WebSocketConnectionRunner(message => mainWindow.LogMsg(message, false));
+            smart70LegacyCompatibility = new Smart70LegacyCompatibility(mainWindow);
             var websocketPort = int.Parse(websocketPortStr);
             listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + websocketPort.ToString() + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + websocketPort + "/");
             listener.Start();
             _ = Task.Run(() => ListenForHttpRequestsAsync(cancellation.Token));
-            m.LogMsg("WebSocket is started", false);
+            mainWindow.LogMsg("WebSocket is started", false);
         }
         private async Task ListenForHttpRequestsAsync(CancellationToken token)
         {
@@ -39,19 +39,19 @@ namespace TelriRio
                 {
                     if (!token.IsCancellationRequested)
                     {
-                        m.LogMsg("OnErrorHttpListener stopped unexpectedly", false);
+                        mainWindow.LogMsg("OnErrorHttpListener stopped unexpectedly", false);
                     }
                 }
                 catch (ObjectDisposedException)
                 {
                     if (!token.IsCancellationRequested)
                     {
-                        m.LogMsg("OnErrorHttpListener disposed unexpectedly", false);
+                        mainWindow.LogMsg("OnErrorHttpListener disposed unexpectedly", false);
                     }
                 }
                 catch (Exception ex)
                 {
-                    m.LogMsg("OnError" + ex.Message, false);
+                    mainWindow.LogMsg("OnError" + ex.Message, false);
                 }
             }
         }
@@ -77,13 +77,13 @@ namespace TelriRio
                 var websocketContext = await context.AcceptWebSocketAsync(null).ConfigureAwait(false);
                 var clientContext = new ClientContext();
                 connection = new WebSocketClientConnection(clientContext, websocketContext.WebSocket);
-                _ = connections[connectionId] = connection;
-                m.LogMsg("OnOpen", false);
+                connections[connectionId] = connection;
+                mainWindow.LogMsg("OnOpen", false);
                 await connectionRunner.RunAsync(connection, token, route.ExecuteSdkRequest).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
-                m.LogMsg("OnError" + ex.Message, false);
+                mainWindow.LogMsg("OnError" + ex.Message, false);
             }
             finally
             {
@@ -92,7 +92,7 @@ namespace TelriRio
                     route.CloseDeviceConnection(closedConnection);
                 }
                 connection?.Dispose();
-                m.LogMsg("OnClose", false);
+                mainWindow.LogMsg("OnClose", false);
             }
         }
 
@@ -102,15 +102,15 @@ namespace TelriRio
             return processor.Process(
                 message,
                 connection.ClientContext.Accumulator,
-                (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                (logMessage, silentMode) => mainWindow.LogMsg(logMessage, silentMode),
                 (function, initialResult, consoleMessage) =>
                 {
                     var websocketSender = new WebSocketClientSender(connection);
                     var commandContext = new CommandContext(connection.ClientContext, websocketSender);
                     var runner = new SdkWebSocketCommandRunner(
-                        new CommandProcessor(m, commandContext),
+                        new CommandProcessor(mainWindow, commandContext),
                         () => connection.ClientContext.Accumulator.IsSilentMode,
-                        (logMessage, silentMode) => m.LogMsg(logMessage, silentMode),
+                        (logMessage, silentMode) => mainWindow.LogMsg(logMessage, silentMode),
                         () =>
                         {
                             lock (connection.ClientContext.PrinterCommandSync)

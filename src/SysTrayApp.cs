@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Windows;
-using System.Windows.Interop;
 
 namespace TelriRio
 {
@@ -12,11 +10,11 @@ namespace TelriRio
 	/// </summary>
 	internal class SysTrayApp
 	{
-		private readonly MainWindow m;
+		private readonly MainWindow mainWindow;
 
-		public SysTrayApp(MainWindow mainwin)
+		public SysTrayApp(MainWindow mainWindow)
 		{
-			m = mainwin;
+			this.mainWindow = mainWindow;
 		}
 
 		public void SetNotification()
@@ -24,56 +22,54 @@ namespace TelriRio
 			// The icon is held only by its event handlers and the Exit handler, which disposes it
 			// when Exit is chosen.
 			NotifyIcon notifyIcon = new NotifyIcon();
-			string ico = "img-logo-smart-web-sdk.ico";
-			ico = "agent.ico";
+			string ico = "agent.ico";
 			// The relative path is resolved against the current working directory, so a missing
 			// agent.ico there throws.
 			notifyIcon.Icon = new Icon(ico);
 			notifyIcon.Visible = true;
-			notifyIcon.Text = "SMART WebSDK";
 			notifyIcon.Text = "SMART Agent";
 
 			notifyIcon.DoubleClick +=
 			delegate (object? sender, EventArgs eventArgs) {
-				m.Show();
+				mainWindow.Show();
 				// A minimized window stays hidden after Show() until WindowState is set back to
 				// Normal.
-				m.WindowState = System.Windows.WindowState.Normal; //must add WindowState, or can't show
-				m.Activate();
+				mainWindow.WindowState = System.Windows.WindowState.Normal; //must add WindowState, or can't show
+				mainWindow.Activate();
 			};
 			
 			notifyIcon.ContextMenuStrip = SetContextMenu(notifyIcon);
 			
 		}
 
-		private ContextMenuStrip SetContextMenu(NotifyIcon ni)
+		private ContextMenuStrip SetContextMenu(NotifyIcon notifyIcon)
 		{
-			ContextMenuStrip contextmenu;
+			ContextMenuStrip contextMenu;
 
-			contextmenu = new ContextMenuStrip();
-			ToolStripMenuItem tsmItem1;
+			contextMenu = new ContextMenuStrip();
+			ToolStripMenuItem openMenuItem;
 
-			tsmItem1 = new ToolStripMenuItem();
-			tsmItem1.Text = "Open";
-			tsmItem1.Click += delegate (object? click, EventArgs eventArgs) {
-				m.Show();
-				m.WindowState = System.Windows.WindowState.Normal; //must add WindowState, or can't show
-				m.Activate();
+			openMenuItem = new ToolStripMenuItem();
+			openMenuItem.Text = "Open";
+			openMenuItem.Click += delegate (object? sender, EventArgs eventArgs) {
+				mainWindow.Show();
+				mainWindow.WindowState = System.Windows.WindowState.Normal; //must add WindowState, or can't show
+				mainWindow.Activate();
 			};
-			contextmenu.Items.Add(tsmItem1);
+			contextMenu.Items.Add(openMenuItem);
 
-			ToolStripMenuItem tsmItem2;
-			tsmItem2 = new ToolStripMenuItem();
-			tsmItem2.Text = "Exit";
-			tsmItem2.Click += delegate (object? click, EventArgs eventArgs) {
+			ToolStripMenuItem exitMenuItem;
+			exitMenuItem = new ToolStripMenuItem();
+			exitMenuItem.Text = "Exit";
+			exitMenuItem.Click += delegate (object? sender, EventArgs eventArgs) {
 				// The icon is disposed after shutdown is requested, so it does not linger in the
 				// tray after the process ends.
 				System.Windows.Application.Current.Shutdown();
-				ni.Dispose();
+				notifyIcon.Dispose();
 			};
-			contextmenu.Items.Add(tsmItem2);
+			contextMenu.Items.Add(exitMenuItem);
 			
-			return contextmenu;
+			return contextMenu;
 		}
 	}
 }

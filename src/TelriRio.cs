@@ -1,22 +1,11 @@
-using TelriRio.Infrastructure;
-using SC70;
 using System;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace TelriRio
 {
-    using ADDRESS = UInt32;
-    using BYTE = Byte;
-    using CHAR = Char;
-    using DWORD = UInt32;
-    using HBITMAP = IntPtr;
-    using WORD = UInt16;
-
     /// <summary>
     /// USBNET is a separate value from USB and NET, not a bit flag combining them.
     /// </summary>
-    public enum ConnectOption : DWORD
+    public enum ConnectOption : uint
     {
         NONE = 0,
         USB = 1,

@@ -1,5 +1,4 @@
 using System;
-using TelriRio.Protocol;
 
 namespace TelriRio.Protocol
 {
