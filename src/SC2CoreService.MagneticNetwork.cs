@@ -741,14 +741,14 @@ namespace TelriRio
             // returned in place of versions.
             if (DeviceCtx.DeviceGroup == SMART_DEVGROUP.GROUP_SMART30 || DeviceCtx.DeviceGroup == SMART_DEVGROUP.GROUP_SMART50)
             {
-                JsonObject test = new()
+                JsonObject placeholder = new()
                 {
                     ["os"] = "os",
                     ["fs"] = "fs"
                 };
 
-                func_result = JsonSerializer.Serialize(test);
-                console_msg = "[ " + JoinJsonValues(test, ", ") + " ]";
+                func_result = JsonSerializer.Serialize(placeholder);
+                console_msg = "[ " + JoinJsonValues(placeholder, ", ") + " ]";
                 return result;
             }
 
