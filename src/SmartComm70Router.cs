@@ -7,9 +7,6 @@ namespace TelriRio
     //writes into payload.console_msg and payload.func_result
     public class SmartComm70Router : ICommandRouter, IPreviewProvider
     {
-        /// <summary>
-        /// Each public command name is the prefix "Smart" plus the suffix registered below.
-        /// </summary>
         private readonly SmartComm70Service smart70_service;
 
         /// <summary>

@@ -390,7 +390,7 @@ namespace TelriRio
 
             string device_desc = "SMART-70";
             int connect_option = 2;
-            int device_index = 1;
+            int list_connect_option = 1;
             int handling_err = 0;
 
             if (func_args_length > 0)
@@ -411,7 +411,7 @@ namespace TelriRio
             {
                 if (func_args[2] != null)
                 {
-                    device_index = (int)(func_args[2]);
+                    list_connect_option = (int)(func_args[2]);
                 }
             }
             if (func_args_length > 3)
@@ -438,9 +438,9 @@ namespace TelriRio
 
             SM7PRINTERITEM selected_device;
 
-            // The third argument is passed as the connect option of the device list, so the value
-            // named device_index filters the listing, not an index into it.
-            var is_found = GetTargetDevice(device_desc, device_index, out selected_device, ref console_msg);
+            // The third argument is passed as the connect option of the device list, so it filters
+            // the listing.
+            var is_found = GetTargetDevice(device_desc, list_connect_option, out selected_device, ref console_msg);
             // Set even when the lookup fails; the lookup then yields a default item, and the open
             // below proceeds with it unless handling_err is 1.
             DeviceCtx.DeviceDescription = selected_device.desc;
@@ -466,18 +466,18 @@ namespace TelriRio
             {
                 if (psinfo.std.usb.is_bridge == true)
                 {
-                    conn_type = 2;
+                    conn_type = (uint)ConnectOption.USBNET;
                     connstr = "USBNET";
                 }
                 else
                 {
-                    conn_type = 1;
+                    conn_type = (uint)ConnectOption.USB;
                     connstr = "USB";
                 }
             }
             else
             {
-                conn_type = 3;
+                conn_type = (uint)ConnectOption.NET;
                 connstr = "NET";
             }
 
@@ -629,7 +629,7 @@ namespace TelriRio
             uint err = 0;
             int func_args_length = func_args.Count();
             byte mod_id = mod1;
-            bool feeder = false;
+            bool on = false;
 
             if (func_args_length > 0)
             {
@@ -642,10 +642,10 @@ namespace TelriRio
             {
                 if (func_args[1] != null)
                 {
-                    feeder = (bool)(func_args[1]);
+                    on = (bool)(func_args[1]);
                 }
             }
-            err = smart.ManualMode(mod_id, feeder);
+            err = smart.ManualMode(mod_id, on);
 
             if (err != 0)
             {
@@ -780,7 +780,6 @@ namespace TelriRio
         public uint PrintInitialized(System.Text.Json.Nodes.JsonArray func_args, ref string console_msg)
         {
             uint err = 0;
-            int func_args_length = func_args.Count();
 
             err = smart.Print();
 
@@ -1774,8 +1773,8 @@ namespace TelriRio
             }
 
             byte[] func_sub_result = new byte[64];
-            uint RF_Class = 0;
-            uint RF_CardType = 1;
+            uint expect_no_rf = 0;
+            uint expect_rf = 1;
 
             // Gate 3 is the position used for contactless access, as the RF-only move below also
             // uses it.
@@ -1793,7 +1792,7 @@ namespace TelriRio
 
             // A card passes when the RF power-on result agrees with the expected kind: flag 0
             // expects power-on to fail, flag 1 expects it to succeed.
-            if ((err == 0 && flag_check == RF_Class) || (err != 0 && flag_check == RF_CardType))
+            if ((err == 0 && flag_check == expect_no_rf) || (err != 0 && flag_check == expect_rf))
             {
                 console_msg = "failed : card type mismatch";
                 func_result = "false";
@@ -2013,7 +2012,7 @@ namespace TelriRio
         {
             uint err = 0;
             int func_args_length = func_args.Count();
-            byte channel = mod1;
+            byte mod_id = mod1;
 
             JsonArray tx_apdu = new JsonArray();
 
@@ -2021,7 +2020,7 @@ namespace TelriRio
             {
                 if (func_args[0] != null)
                 {
-                    channel = (byte)(func_args[0]);
+                    mod_id = (byte)(func_args[0]);
                 }
             }
             if (func_args_length > 1)
@@ -2039,7 +2038,7 @@ namespace TelriRio
             int len = 0;
 
             console_msg = console_msg + string.Format("        APDU : {0} ... ", Bin2Str(card_apdu));
-            err = smart.ICTransmit(channel, card_apdu, card_apdu.Length, ref response, ref len);
+            err = smart.ICTransmit(mod_id, card_apdu, card_apdu.Length, ref response, ref len);
 
             if (err == 0)
             {

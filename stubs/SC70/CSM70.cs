@@ -131,12 +131,12 @@ namespace SC70
             return err;
         }
 
-        public uint ManualMode(byte mod_id, bool feeder)
+        public uint ManualMode(byte mod_id, bool on)
         {
             uint err = Check(mod_id);
             if (err != OK)
                 return err;
-            if (feeder)
+            if (on)
                 manual.Add(mod_id);
             else
                 manual.Remove(mod_id);
