@@ -13,11 +13,11 @@ public static class Program
     public static int Main(string[] args)
     {
         int port;
-        string ini = Path.Combine(AppContext.BaseDirectory, "SMART_Agent.ini");
-        bool found = args.Length > 0 ? int.TryParse(args[0], out port) : TryReadIniPort(ini, out port);
+        string iniPath = Path.Combine(AppContext.BaseDirectory, "SMART_Agent.ini");
+        bool found = args.Length > 0 ? int.TryParse(args[0], out port) : TryReadIniPort(iniPath, out port);
         if (!found)
         {
-            Console.Error.WriteLine("Usage: TelriRio.Mcp <port>. Without it the port is [settings] websocket_port= in " + ini + ".");
+            Console.Error.WriteLine("Usage: TelriRio.Mcp <port>. Without it the port is [settings] websocket_port= in " + iniPath + ".");
             return 2;
         }
 

@@ -131,7 +131,7 @@ public sealed class McpToolCallRequest
 
         JsonNode? node = arguments[propertyName];
         // A confirmed value that is not a JSON boolean throws InvalidOperationException, which
-        // Parse turns into a -32600 response.
+        // McpToolCallHandler.Handle turns into a -32600 response.
         return (bool)node!;
     }
 
