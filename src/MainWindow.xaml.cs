@@ -19,8 +19,8 @@ namespace TelriRio
     /// </summary>
     public partial class MainWindow : Window
     {
-        private string appTitle = "TelriRio v";
-        private string iniFile = "TelriRio.ini";
+        private string appTitle = "SMART Agent v";
+        private string iniFile = "SMART_Agent.ini";
 
         private readonly SysTrayApp sysTrayApp;
         private readonly IniFile ini;
@@ -36,9 +36,6 @@ namespace TelriRio
         public MainWindow()
         {
             InitializeComponent();
-
-            appTitle = "SMART Agent v";
-            iniFile = "SMART_Agent.ini";
 
             Title = appTitle + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 

@@ -18,7 +18,7 @@ namespace TelriRio
         }
         public SdkWebSocketHandleResult ExecuteSdkRequest(WebSocketClientConnection connection, string message)
         {
-            var initialFunctionResult = 1f.ToString();
+            var initialFunctionResult = "1";
 
             var processor = new SdkWebSocketMessageProcessor();
             return processor.Process(

@@ -103,7 +103,7 @@ namespace TelriRio
                 message,
                 connection.ClientContext.Accumulator,
                 (logMessage, silentMode) => mainWindow.LogMsg(logMessage, silentMode),
-                (function, initialResult, consoleMessage) =>
+                (function, currentResult, consoleMessage) =>
                 {
                     var websocketSender = new WebSocketClientSender(connection);
                     var commandContext = new CommandContext(connection.ClientContext, websocketSender);
@@ -126,7 +126,7 @@ namespace TelriRio
                         useSmart70: false,
                         failureLogUsesSilentMode: true);
 
-                    return runner.Execute(function, initialResult, consoleMessage);
+                    return runner.Execute(function, currentResult, consoleMessage);
                 });
         }
         private static void CloseHttpRequest(HttpListenerContext context, HttpStatusCode statusCode)

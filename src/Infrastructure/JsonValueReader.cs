@@ -8,9 +8,8 @@ namespace TelriRio.Infrastructure;
 public static class JsonValueReader
 {
     /// <summary>
-    /// Returns defaultValue only when root is null or the property is absent. A JSON null value
-    /// also yields the default, because the indexer returns null for it. A present property is
-    /// never replaced by the default.
+    /// Returns defaultValue when root is null or the property is absent or JSON null, because the
+    /// indexer returns null for it. A present property is never replaced by the default.
     /// </summary>
     public static string ReadString(JsonNode? root, string propertyName, string defaultValue = "")
     {
