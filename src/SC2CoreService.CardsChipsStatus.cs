@@ -443,23 +443,23 @@ namespace TelriRio
 
             int argc = func_args.Count;
             int setcode = 0;
-            int Amount = 1;
-            // These are the defaults when arguments are missing: an amount of 1, a rejection
-            // sensor of -10 and a timeout of 100.
-            int RejectionSensor = -10;
-            int TimeOut = 100;
+            int detection_method = 1;
+            // These are the defaults when arguments are missing: detection method 1, speed -10
+            // and a detection count of 100.
+            int speed = -10;
+            int detection_count = 100;
 
             if (argc > 0 && func_args[0] != null)
                 setcode = (int)func_args[0];
 
             if (argc > 1 && func_args[1] != null)
-                Amount = (int)func_args[1];
+                detection_method = (int)func_args[1];
 
             if (argc > 2 && func_args[2] != null)
-                RejectionSensor = (int)func_args[2];
+                speed = (int)func_args[2];
 
             if (argc > 3 && func_args[3] != null)
-                TimeOut = (int)func_args[3];
+                detection_count = (int)func_args[3];
 
             bool isFlippable = true;
             // Each incoming command code is translated to the library's sensor code. A code that
@@ -521,7 +521,7 @@ namespace TelriRio
                 return iret;
             }
 
-            iret = smart.MoveSensor(setcode, Amount, RejectionSensor, TimeOut);
+            iret = smart.MoveSensor(setcode, detection_method, speed, detection_count);
             if (iret != (uint)ERROR_CODE.SUCCESS)
             {
                 console_msg = "failed";

@@ -14,12 +14,12 @@ public abstract partial class SC2CoreService
     {
         uint res = 0;
         int func_args_count = func_args.Count;
-        int DoEjectMode = 14;
-        int PrintTO = 0;
-        if (func_args_count > 0 && func_args[0] != null) { DoEjectMode = (int)func_args[0]!; }
-        if (func_args_count > 1 && func_args[1] != null) { PrintTO = (int)func_args[1]!; }
+        int key = 14;
+        int value = 0;
+        if (func_args_count > 0 && func_args[0] != null) { key = (int)func_args[0]!; }
+        if (func_args_count > 1 && func_args[1] != null) { value = (int)func_args[1]!; }
 
-        res = smart.SetConfig(DoEjectMode, PrintTO);
+        res = smart.SetConfig(key, value);
         if (res != 0)
         {
             console_msg = "failed";
@@ -137,7 +137,7 @@ public abstract partial class SC2CoreService
             ulong[] status81 = (ulong[])GetStatus();
             if ((status81[0] & 0x00000001_00000000) == 0)
             {
-                return 0x8000004B;
+                return RFError.SM_F_RFCONNECT;
             }
         }
 

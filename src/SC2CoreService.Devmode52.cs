@@ -143,8 +143,6 @@ namespace TelriRio {
                         }
                     }
                 }
-                // This block is a separate if and not an else, so one request can fill both the
-                // standard section and the printer-specific section in the same call.
                 if (kvp.Key == "oemdev") {
                     // As with "devmode", the value must be a JSON object, and a null or non-object
                     // value throws before anything in this section is set.

@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using TelriRio.SMART.DevCode;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -249,17 +250,17 @@ public abstract partial class SC2CoreService
         {
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART30:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART50:
-                return (((ulong)GetStatus()) & 0x2503FFFFUL) != 0;
+                return (((ulong)GetStatus()) & (ulong)DevCode50.StatusCode.SMSC_M_MASK) != 0;
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART31:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART51:
-                return (((ulong)GetStatus()) & 0x200007FFUL) != 0;
+                return (((ulong)GetStatus()) & (ulong)DevCode51.StatusCode.S51PS_M_MASK) != 0;
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART32:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART52:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART62:
                 {
                     ulong ms1_mask = 0x002600001F390001UL;
 
-                    ulong ms2_mask = 0x682000UL;
+                    ulong ms2_mask = (ulong)DevCode52.StatusCode.SX2PS_M2_MASK;
 
                     var status = (SC2.CSC2.SMSTATX2)GetStatus();
                     bool ms1HasActive = (status.s52.ms1 & ms1_mask) != 0;
@@ -269,7 +270,7 @@ public abstract partial class SC2CoreService
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART81:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART81H:
             case SC2.CSC2.SMART_DEVGROUP.GROUP_SMART81PLUS:
-                return (((ulong[])GetStatus())[0] & 0x0800000003416D7FUL) != 0;
+                return (((ulong[])GetStatus())[0] & (ulong)DevCode81.StatusCode.S81PS_M_MASK) != 0;
             default:
                 return true;
         }

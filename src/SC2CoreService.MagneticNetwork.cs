@@ -19,56 +19,56 @@ namespace TelriRio
             uint result = RC.SUCCESS;
 
             var func_arg_count = func_args.Count;
-            bool format_iso = true;
-            string iso_track1 = "";
-            bool format_logo = true;
-            string iso_track2 = "";
-            bool format_jis = true;
-            string iso_track3 = "";
-            bool verify_track_alt = false;
-            string alt_track = "";
+            bool use_track1 = true;
+            string track1 = "";
+            bool use_track2 = true;
+            string track2 = "";
+            bool use_track3 = true;
+            string track3 = "";
+            bool use_track_jis = false;
+            string track_jis = "";
 
             if (func_arg_count > 0 && func_args[0] != null)
             {
-                format_iso = (bool)func_args[0];
+                use_track1 = (bool)func_args[0];
             }
 
             if (func_arg_count > 1 && func_args[1] != null)
             {
-                iso_track1 = (string)func_args[1];
+                track1 = (string)func_args[1];
             }
 
             if (func_arg_count > 2 && func_args[2] != null)
             {
-                format_logo = (bool)func_args[2];
+                use_track2 = (bool)func_args[2];
             }
 
             if (func_arg_count > 3 && func_args[3] != null)
             {
-                iso_track2 = (string)func_args[3];
+                track2 = (string)func_args[3];
             }
 
             if (func_arg_count > 4 && func_args[4] != null)
             {
-                format_jis = (bool)func_args[4];
+                use_track3 = (bool)func_args[4];
             }
 
             if (func_arg_count > 5 && func_args[5] != null)
             {
-                iso_track3 = (string)func_args[5];
+                track3 = (string)func_args[5];
             }
 
             if (func_arg_count > 6 && func_args[6] != null)
             {
-                verify_track_alt = (bool)func_args[6];
+                use_track_jis = (bool)func_args[6];
             }
 
             if (func_arg_count > 7 && func_args[7] != null)
             {
-                alt_track = (string)func_args[7];
+                track_jis = (string)func_args[7];
             }
 
-            result = smart.MagSetAllBuffer(format_iso, iso_track1, format_logo, iso_track2, format_jis, iso_track3, verify_track_alt, alt_track);
+            result = smart.MagSetAllBuffer(use_track1, track1, use_track2, track2, use_track3, track3, use_track_jis, track_jis);
             if (result != RC.SUCCESS)
             {
                 // On the 52 group this code is taken as a timeout and turned into success, and the
@@ -87,7 +87,7 @@ namespace TelriRio
 
             // After a successful set, the buffers are read back three times, 50 ms apart, about
             // 150 ms in all. Any failing read ends the call with that code.
-            int[] success_arr = new int[4];
+            int[] read_lengths = new int[4];
             int verify_count = 3;
             int delay_ms = 50;
 
@@ -95,8 +95,8 @@ namespace TelriRio
             {
                 // The read-back writes into the same track variables through ref, so the values
                 // sent above are overwritten. Only the return code is checked; the read-back
-                // contents and success_arr are not compared.
-                result = smart.MagGetAllBuffer(format_iso, ref iso_track1, format_logo, ref iso_track2, format_jis, ref iso_track3, verify_track_alt, ref alt_track, ref success_arr);
+                // contents and read_lengths are not compared.
+                result = smart.MagGetAllBuffer(use_track1, ref track1, use_track2, ref track2, use_track3, ref track3, use_track_jis, ref track_jis, ref read_lengths);
                 if (result != RC.SUCCESS)
                 {
                     console_msg = "verify failed";
@@ -818,13 +818,13 @@ namespace TelriRio
             uint result = RC.SUCCESS;
 
             var func_arg_count = func_args.Count;
-            string hostname = "";
+            string password = "";
             if (func_arg_count > 0 && func_args[0] != null)
             {
-                hostname = (string)func_args[0];
+                password = (string)func_args[0];
             }
 
-            // Returns success at once if a session is already open, and the hostname argument is
+            // Returns success at once if a session is already open, and the password argument is
             // ignored.
             if (IsNetServerConnected())
             {
@@ -838,7 +838,7 @@ namespace TelriRio
                 return result;
             }
 
-            result = ConnectNetServer(hostname, null);
+            result = ConnectNetServer(password, null);
             if (result != RC.SUCCESS)
             {
                 console_msg = "failed";
@@ -935,7 +935,7 @@ namespace TelriRio
                 {
                     console_msg = "failed : file write exception" + e.Message;
                     // Both bad base64 and a failed file write end up here.
-                    return 0x80000004;
+                    return ErrorCode.SM_F_INVALIDPARAM;
                 }
             }
 
