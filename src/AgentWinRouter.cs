@@ -61,7 +61,7 @@ namespace TelriRio
             CommandMap.Add(func_header + "MagRead", (JsonArrayOperation)agent_service.MagReadAction2);
             CommandMap.Add(func_header + "MagWrite", (JsonArrayOperation)agent_service.MagWriteAction2);
             CommandMap.Add(func_header + "GetBRVersion", (JsonArrayOperationWithResult)agent_service.GetLamiVersion);
-            CommandMap[func_header + "RFPolling"] = (JsonArrayOperation)agent_service.RFControl;//overrides
+            CommandMap[func_header + "RFPolling"] = (JsonArrayOperation)agent_service.RFControl;
             CommandMap.Add(func_header + "ICPowerOn2", (JsonArrayOperationWithResult)agent_service.ICPowerOn2);
 
             // The network commands below all use the indexer, so each works whether or not the
@@ -106,7 +106,7 @@ namespace TelriRio
         {
             agent_service = _agent_service;
             // The same object serves as both the specific and the common service.
-            common_service = _agent_service;//General setting: SendMagSwipeDetectEvent, SendKeepAliveInfo
+            common_service = _agent_service;
             func_header = "Agent";
             RegisterCore();
             RegisterSpecific();

@@ -228,7 +228,7 @@ namespace TelriRio
                     if (!flip)
                     {
                         console_msg = "failed : no flipper is installed";
-                        return uint.MaxValue;
+                        return Return.SM_FAIL;
                     }
                     sensor_type = 3;
                     break;
@@ -237,7 +237,7 @@ namespace TelriRio
                     if (!flip)
                     {
                         console_msg = "failed : no flipper is installed";
-                        return uint.MaxValue;
+                        return Return.SM_FAIL;
                     }
                     sensor_type = 4;
                     break;
@@ -246,7 +246,7 @@ namespace TelriRio
                     if (!flip)
                     {
                         console_msg = "failed : no flipper is installed";
-                        return uint.MaxValue;
+                        return Return.SM_FAIL;
                     }
                     sensor_type = 5;
                     break;
@@ -255,7 +255,7 @@ namespace TelriRio
                     if (!flip)
                     {
                         console_msg = "failed : no flipper is installed";
-                        return uint.MaxValue;
+                        return Return.SM_FAIL;
                     }
                     sensor_type = 6;
                     break;
@@ -713,8 +713,8 @@ namespace TelriRio
             // 0x10: Stop in head lock direction (162°) 0x12: Stop in head unlock direction (340°)
             // 0x11：ヘッドロック方向（162°） 0x13：ヘッドアンロック方向（340°
             // 0x11: Head lock direction (162°) 0x13: Head unlock direction (340°)
-            byte unlock_move = 0x10;
-            byte lock_move = 0x13;
+            byte lock_move = 0x10;
+            byte unlock_move = 0x13;
 
             // DLLを呼び出す
             // Call DLL...
@@ -723,12 +723,12 @@ namespace TelriRio
             var sndbuf_lu = new byte[] {
                 (byte)JobType.ST_RUNMOTOR,  // スピンドルモータの停止・動作を指示するコマンドタイプの値をセットします。
                 0x70,                       // 0x70固定値
-                unlock_move                 // スピンドルモータの駆動／停止 0x10：停止ロック方向）,0x11：ロック方向（162°）
+                lock_move                   // スピンドルモータの駆動／停止 0x10：停止ロック方向）,0x11：ロック方向（162°）
             };
             var sndbuf_la = new byte[] {
                 (byte)JobType.ST_RUNMOTOR,  // スピンドルモータの停止・動作を指示するコマンドタイプの値をセットします。
                 0x70,                       // 0x70固定値
-                lock_move                   // スピンドルモータの駆動／停止 0x12：停止（アンロック方向）0x13：アンロック方向（340°）
+                unlock_move                 // スピンドルモータの駆動／停止 0x12：停止（アンロック方向）0x13：アンロック方向（340°）
             };
 
             byte[] spindle_speed = Lib.SplitShortToBytes(speed);
@@ -1059,7 +1059,6 @@ namespace TelriRio
 
             service_config = new SC2.SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT();
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetSvcConfig(id, pw, ref service_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1115,7 +1114,6 @@ namespace TelriRio
 
             system_config = new SC2.SmartComm2.SMART_SYSTEM_CONFIG_VER2_ALT();
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetSysConfig(id, pw, ref system_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1160,7 +1158,6 @@ namespace TelriRio
             setData.RemoveAt(0);
             var system_config = JsonSerializer.Deserialize<SC2.SmartComm2.SMART_SYSTEM_CONFIG_VER2_ALT>(setData);
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetSetSysConfig(id, pw, system_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1207,7 +1204,6 @@ namespace TelriRio
 
             service_config = new SC2.SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT();
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetSvcConfig(id, pw, ref service_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1257,7 +1253,6 @@ namespace TelriRio
             setData.RemoveAt(0);
             var service_config = JsonSerializer.Deserialize<SC2.SmartComm2.SMART_SERVICE_CONFIG_VER2_ALT>(setData);
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetSetSvcConfig(id, pw, service_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1305,7 +1300,6 @@ namespace TelriRio
 
             ocp_config = new SC2.SmartComm2.SMART_OCP_CONFIG_VER3_ALT();
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetOcpConfig(id, pw, ref ocp_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1359,7 +1353,6 @@ namespace TelriRio
             setData.RemoveAt(0);
             var ocp_config = JsonSerializer.Deserialize<SC2.SmartComm2.SMART_OCP_CONFIG_VER3_ALT>(setData);
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetSetOcpConfig(id, pw, ocp_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1406,7 +1399,6 @@ namespace TelriRio
             cert_config = new SC2.SmartComm2.SMART_CERTIFICATE_CONFIG();
             cert_config.service = new SC2.SmartComm2.CERT_SERVICE[2];
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection2(() => smart.NetGetCertConfig(ref cert_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1457,7 +1449,6 @@ namespace TelriRio
             var cert_config = JsonSerializer.Deserialize<SC2.SmartComm2.SMART_CERTIFICATE_CONFIG>(func_args);
 
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection2(() => smart.NetSetCertConfig(cert_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1507,7 +1498,6 @@ namespace TelriRio
 
             soti_config = new SC2.SmartComm2.SMART_SOTI_CONFIG_VER1();
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetSotiConfig(id, pw, ref soti_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1563,7 +1553,6 @@ namespace TelriRio
             setData.RemoveAt(0);
             var soti_config = JsonSerializer.Deserialize<SC2.SmartComm2.SMART_SOTI_CONFIG_VER1>(setData);
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetSetSotiConfig(id, pw, soti_config));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1609,7 +1598,6 @@ namespace TelriRio
 
             string str_userlist = "";
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetUserList(id, pw, ref str_userlist));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1658,7 +1646,6 @@ namespace TelriRio
             string id = device_session.NetId ?? "admin";
             pw = device_session.NetPassword ?? "admin";
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetAddUser(id, pw, addid, addpw));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1699,7 +1686,6 @@ namespace TelriRio
             string id = device_session.NetId ?? "admin";
             pw = device_session.NetPassword ?? "admin";
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetDeleteUser(id, pw, delid));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1750,7 +1736,6 @@ namespace TelriRio
 
             string os = "", fs = "";
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetGetVersion(id, pw, ref os, ref fs));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1808,7 +1793,6 @@ namespace TelriRio
             string id = device_session.NetId ?? "admin";
             pw = device_session.NetPassword ?? "admin";
 
-            // 切断時に自動で閉じるよう処理を修正
             var (connect_ret, close_ret, exec_ret) = ExecuteWithNetConnection(() => smart.NetChangePassword(id, pw, chgid, chgpw));
             if (close_ret != Lib.DLS_SUCCESS) {
                 console_msg = "failed : Net Close failed";
@@ -1827,7 +1811,7 @@ namespace TelriRio
 
         /// <summary>
         /// ハードロック解除許可時間想定対応
-        /// ステータス確認し、ファームウエア更新中状態であれば、20分待機する。
+        /// コマンド送信後、ステータスを最大5秒間確認して完了を待つ。
         /// </summary>
         /// <param name="func_args">入力パラメータ</param>
         /// <param name="console_msg">コンソール出力用の文字列を入れるバッファ</param>
@@ -1973,9 +1957,8 @@ namespace TelriRio
 
             // ICカードの挿入が遅い場合があるため、リーダーより読み取られるまでリトライする
             for (int try_count = 0; try_count < try_n; try_count++) {
-                // ARLOW-487 検査FWでは ICPowerOn のたびに IDを更新するようにした。初回からIF起動時に合わせるようにした。
-                string ic_id = "";
-                ret = ICInitProcess(mode, ref ic_id);
+                string reader_name = "";
+                ret = ICInitProcess(mode, ref reader_name);
 
                 // ATRの取得
                 if (ret == Lib.DLS_SUCCESS) {

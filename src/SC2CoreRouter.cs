@@ -174,7 +174,7 @@ namespace TelriRio
                 {
                     payload.console_msg = payload.func_name + " : " + ex.Message;
                     ctx.ClientCtx.CurrentService?.TryCloseDeviceIfSafe();
-                    ret = uint.MaxValue;
+                    ret = Return.SM_FAIL;
                     return ret;
                 }
 

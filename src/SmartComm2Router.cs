@@ -20,7 +20,7 @@ namespace TelriRio
         /// </summary>
         public SmartComm2Router(SmartComm2Service _smart2_service) {
             smart2_service = _smart2_service;
-            common_service = _smart2_service;//General setting: SendMagSwipeDetectEvent, SendKeepAliveInfo
+            common_service = _smart2_service;
             func_header = "Smart";
             RegisterCore();
             RegisterSpecific();

@@ -526,7 +526,7 @@ namespace TelriRio
 				0x00, // 00 reserved
 			};
 
-						err_code = smart.CmdSend(boData, boData.Length);
+			err_code = smart.CmdSend(boData, boData.Length);
 
 			if (err_code == (uint)RESULT.RESULT_SUCCESS)
 			{
@@ -556,7 +556,7 @@ namespace TelriRio
 				0x00, // 00 for off
 				0x00, // 00 reserved
 			};
-						err_code = smart.CmdSend(boData, boData.Length);
+			err_code = smart.CmdSend(boData, boData.Length);
 
 			if (err_code == (uint)RESULT.RESULT_SUCCESS)
 			{

@@ -275,12 +275,12 @@ namespace SC2
             return OK;
         }
 
-        public uint MagSetAllBuffer(bool format_iso, string iso_track1, bool format_logo, string iso_track2, bool format_jis, string iso_track3, bool verify_track_alt, string alt_track)
+        public uint MagSetAllBuffer(bool use_track1, string track1, bool use_track2, string track2, bool use_track3, string track3, bool use_track_jis, string track_jis)
         {
             uint r = Need();
             if (r != OK) return r;
-            bool[] on = { format_iso, format_logo, format_jis, verify_track_alt };
-            string[] data = { iso_track1, iso_track2, iso_track3, alt_track };
+            bool[] on = { use_track1, use_track2, use_track3, use_track_jis };
+            string[] data = { track1, track2, track3, track_jis };
             for (int i = 0; i < 4; i++)
                 if (on[i]) C.MagBuffer[i] = data[i] ?? "";
             return OK;

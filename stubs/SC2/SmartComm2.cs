@@ -76,7 +76,7 @@ namespace SC2
             public byte[] tenant_id, user_name, password, fs_ca_cert, mqtt_ca_cert, client_cert, client_key, client_key_password; // 32 each
         }
 
-        // ---- printer info (SC2DeviceSession.PrinterInfo) ----
+        // ---- printer info (SC2DeviceContext.PrinterInfo) ----
         public struct SMART_PRINTER_INFO { public SMART_PRINTER_STANDARD std; public SMART_PRINTER_OPTIONS opt; }
         public struct SMART_PRINTER_STANDARD { public string name, id; public int pid; }
         public struct SMART_PRINTER_OPTIONS { public string ic1, rf1; }
